@@ -1,0 +1,8 @@
+using UnityEngine;
+using OrbCreationExtensions;
+
+public class Player {	
+
+	public Player() {
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using OrbCreationExtensions;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ViewSkills : View
+{
+	public GameObject skillPrefab;
+	public GameObject skillContainer;
+	private Hashtable currentVariables;
+	private List<GameObject> children = new List<GameObject>();
+
+	/// <summary>
+	/// View life cycle
+	/// </summary>
+
+	// Use this for initialization
+	void Start ()
+	{
+
+	}
+
+	override public void Enter()
+	{
+		SetActive (true);
+		StartCoroutine (WaitForAnimation (animationEnter));
+		Render ();
+	}
+
+	public void Render()
+	{
+		currentVariables = StoryController.instance.GetCurrentVariables ();
+
+		// Destroy all children.
+		foreach (GameObject child in children)
+		{
+			GameObject.Destroy (child);
+		}
+		children.Clear ();
+
+		foreach (String key in currentVariables.Keys)
+		{
+			// Check if a skill! skill_name. Split by _.
+			if (key.Contains ("$skill") && key.Split ('_').Length == 2)
+			{
+				// We found a skill! Let's render it.
+				GameObject skillView = GameObject.Instantiate (skillPrefab) as GameObject;
+				skillView.transform.SetParent (skillContainer.transform, false);
+
+				var helper = skillView.GetComponent<SkillBarHelper> ();
+
+                var skill = SkillController.instance.GetSkill(key);
+                var unsightedSkill = skill - SkillController.instance.GetSightedSkill(key);
+
+                var fullName = helper.full_name;
+				// The numeric skill value is prefixed to the name, for example "5 - Name".
+				fullName.text = skill + " - " + currentVariables.GetString(key + "_name", "No name");
+
+                var description = helper.description;
+				description.text = currentVariables.GetString (key + "_description", "No description");
+
+                // Same split as relations: a sighted gain draws a positive fill above the old
+                // value, while a drop shows the old, larger value in the negative color.
+                if (unsightedSkill < skill)
+				{
+					var defaultFill = helper.barFill;
+					defaultFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
+
+					var sightedFill = helper.sightedFill;
+					sightedFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
+					sightedFill.color = helper.sightedColorPositive;
+				}
+				else 
+				{
+					var defaultFill = helper.barFill;
+					defaultFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
+
+					var sightedFill = helper.sightedFill;
+                    sightedFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
+					sightedFill.color = helper.sightedColorNegative;
+				}
+
+
+                var image = helper.image;
+				var iconSprite = ResourceController.instance.LoadSprite(key.Replace("$", string.Empty) + "_icon");
+				image.sprite = Sprite.Create(iconSprite.texture, iconSprite.rect, iconSprite.pivot);
+
+				children.Add (skillView);
+			}
+		}
+	}
+
+	override public void Exit()
+	{
+		StartCoroutine(WaitForAnimation(animationExit, true));
+	}
+
+	override public void SetActive(bool value)
+	{
+		this.gameObject.SetActive (value);
+	}
+}
