@@ -49,3 +49,24 @@ public class AdjustHeight: MonoBehaviour
             
     }
 }
+
+namespace MyExtensions
+{
+    public static class RectTransformExtensions
+    {
+        public static float GetWidth(this RectTransform rectTransform)
+        {
+            return rectTransform.rect.width;
+        }
+
+        public static float GetHeight(this RectTransform rectTransform)
+        {
+            return rectTransform.rect.height;
+        }
+
+        public static void SetHeight(this RectTransform rectTransform, float height)
+        {
+            rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, height);
+        }
+    }
+}

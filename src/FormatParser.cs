@@ -1155,3 +1155,8 @@ public struct RelationVariable {
     }
 
 }
+
+public struct PassageTextResult {
+    public string text;
+    public int endIndex;
+}

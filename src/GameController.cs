@@ -324,3 +324,7 @@ public class CheckPoint
 	public Hashtable variables;
     public StoryStatus status;
 }
+
+public enum StoryType { BIG }
+
+public enum StoryStatus { AVAILABLE, READING, COMPLETED }

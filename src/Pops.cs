@@ -532,3 +532,10 @@ class SessionData {
 	public string token;
 	public string timestamp;
 }
+
+public delegate void JSONCallback(JSONObject response);
+
+public enum Route {
+	LOGIN, REGISTER, AUTH, GET_INVENTORY, GET_OFFERS, ORDER_GRATIS_OFFER, NEWS_FEED, EPUB_FILE,
+	TELEMETRY, RESET_PASSWORD, GET_OWNED_PRODUCTS
+}

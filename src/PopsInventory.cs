@@ -114,3 +114,5 @@ public class PopsInventory : MonoBehaviour {
         return false;
     }
 }
+
+public delegate void Callback();
