@@ -106,9 +106,7 @@ public class ViewController : MonoBehaviour
             }
 
             var backView = previousViews[previousViews.Count - 1];
-            // Remove drops the first equal entry, so if a view appears twice in the history the
-            // older copy goes instead of the last one.
-            previousViews.Remove(backView);
+            previousViews.RemoveAt(previousViews.Count - 1);
             ChangeView(backView);
         }
     }

@@ -160,9 +160,8 @@ public class ViewRegister : View
         var language = this.languageCodes[this.languageDropdown.value];
 
         var year = this.yearDropdown.options[this.yearDropdown.value].text;
-        // This is the zero-based option index, so January is 0, not 1, and ValidateMonth requires
-        // it to be between 1 and 12.
-        var month = this.monthDropdown.value;
+        // The option index is zero-based, so January (index 0) is month 1.
+        var month = this.monthDropdown.value + 1;
         var day = this.dayDropdown.options[this.dayDropdown.value].text;
 
         // Checks stop at the first failure, so only one message is shown at a time.
@@ -315,18 +314,6 @@ public class ViewRegister : View
 
     public override void Exit()
     {
-        // Listeners are added once in Start but removed here, so after the first Exit the
-        // dropdowns and the register button stay unbound on later visits, while the text-field
-        // listeners remain.
-        this.languageDropdown.onValueChanged.RemoveListener(this.OnChangeLanguage);
-        this.countryDropdown.onValueChanged.RemoveListener(this.OnChangeCountry);
-        
-        this.yearDropdown.onValueChanged.RemoveListener(this.OnChangeYear);
-        this.monthDropdown.onValueChanged.RemoveListener(this.OnChangeMonth);
-        this.dayDropdown.onValueChanged.RemoveListener(this.OnChangeDay);
-
-        this.registerButton.onClick.RemoveListener(this.OnClickRegister);
-
         StartCoroutine(WaitForAnimation(animationExit, true));
     }
 
