@@ -259,7 +259,7 @@ public static class GameScene
 		sound.musicVolumeSlider = Slider(go, "Music volume", 0, 1, sound.OnChangeMusicVolume);
 		sound.effectVolumeSlider = Slider(go, "Effect volume", 0, 1, sound.OnChangeEffectVolume);
 		font.fontSizeSlider = Slider(go, "Font size", 0, 1, font.OnChangeFontSize);
-		font.fonts = new List<TMP_FontAsset> { new TMP_FontAsset("Serif"), new TMP_FontAsset("Sans") };
+		font.fonts = new List<TMP_FontAsset> { Font("Serif"), Font("Sans") };
 		font.font = font.fonts[0];
 		font.fontTypeDropdown = Dropdown(go, "Font");
 		foreach (var f in font.fonts)
@@ -339,6 +339,13 @@ public static class GameScene
 		helper.sightedColorPositive = Color.green;
 		helper.sightedColorNegative = Color.red;
 		return row;
+	}
+
+	static TMP_FontAsset Font(string name)
+	{
+		var font = new TMP_FontAsset();
+		font.fontInfo.Name = name;
+		return font;
 	}
 
 	static void OnBack()
