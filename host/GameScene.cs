@@ -121,7 +121,7 @@ public static class GameScene
 		smudge.AddComponent<Image>();
 		smudge.AddComponent<RemoveInkSmudge>();
 		Label(Child(reveal, "Text"), "(revealed)");
-		reveal.GetComponentInChildren<Text>().text = "(smudged ink)";
+		reveal.GetComponentInChildren<Text>(true).text = "(smudged ink)";
 		view.revealImagePrefab = reveal;
 
 		view.animationPrefab = Child(prefabs, "Animation");
@@ -238,7 +238,7 @@ public static class GameScene
 		var go = view.gameObject;
 		view.title = Tmp(go, "Title");
 		view.description = Label(Child(go, "Description"), "");
-		view.dmgColors = new List<Color> { Color.red, new Color(1f, 0.5f, 0f), Color.yellow, new Color(0.5f, 1f, 0f), Color.green };
+		view.dmgColors = new List<Color> { new Color(1f, 0f, 0f), new Color(1f, 0.5f, 0f), new Color(1f, 1f, 0f), new Color(0.5f, 1f, 0f), new Color(0f, 1f, 0f) };
 		view.planeIdVar = "$plane";
 		view.planeNameVar = "$plane_name";
 		view.planeDescriptionVar = "$plane_description";
@@ -306,7 +306,7 @@ public static class GameScene
 		var feed = Child(canvas, "NewsFeed");
 		var news = feed.AddComponent<NewsFeedController>();
 		news.newsButton = ButtonObject(feed, "News", null).GetComponent<Button>();
-		news.feedText = news.newsButton.GetComponentInChildren<Text>();
+		news.feedText = news.newsButton.GetComponentInChildren<Text>(true);
 		news.toggleButton = Button(feed, "Toggle news", null);
 	}
 
@@ -318,7 +318,7 @@ public static class GameScene
 		modal.message = Label(Child(modal.dialog, "Message"), "");
 		modal.closeButton = Button(modal.dialog, "Close", null);
 		modal.confirmButton = Button(modal.dialog, "Confirm", null);
-		modal.confirmLabel = modal.confirmButton.GetComponentInChildren<Text>();
+		modal.confirmLabel = modal.confirmButton.GetComponentInChildren<Text>(true);
 		modal.dialog.SetActive(false);
 	}
 
@@ -336,8 +336,8 @@ public static class GameScene
 		helper.dropDown = Child(row, "DropDown");
 		helper.description = Label(Child(helper.dropDown, "Description"), "");
 		helper.dropDown.SetActive(false);
-		helper.sightedColorPositive = Color.green;
-		helper.sightedColorNegative = Color.red;
+		helper.sightedColorPositive = new Color(0f, 1f, 0f);
+		helper.sightedColorNegative = new Color(1f, 0f, 0f);
 		return row;
 	}
 
