@@ -130,14 +130,14 @@ public static class GameScene
 		view.animationPrefab.AddComponent<LayoutElement>();
 		view.animationPrefab.AddComponent<AdjustImageSize>();
 
-		var skill = ButtonObject(prefabs, "SkillNotice", null);
+		var skill = Notice(prefabs, "SkillNotice");
 		var skillHelper = skill.AddComponent<PassageSkillHelper>();
 		skillHelper.icon = skill.AddComponent<Image>();
 		skillHelper.skillUpText = Tmp(skill, "SkillUp");
 		skill.AddComponent<ApplySkillOnRender>();
 		view.passageSkillPrefab = skill;
 
-		var damage = ButtonObject(prefabs, "DamageNotice", null);
+		var damage = Notice(prefabs, "DamageNotice");
 		var damageHelper = damage.AddComponent<PassageDamageHelper>();
 		damageHelper.icon = damage.AddComponent<Image>();
 		damageHelper.damageTypeText = Tmp(damage, "DamageType");
@@ -145,7 +145,7 @@ public static class GameScene
 		damage.AddComponent<ApplyDamageOnRender>();
 		view.passageDamagePrefab = damage;
 
-		var relation = ButtonObject(prefabs, "RelationNotice", null);
+		var relation = Notice(prefabs, "RelationNotice");
 		var relationHelper = relation.AddComponent<PassageRelationHelper>();
 		relationHelper.portrait = relation.AddComponent<Image>();
 		relationHelper.flavour = Tmp(relation, "Flavour");
@@ -384,6 +384,14 @@ public static class GameScene
 		Label(Child(go, "Label"), label);
 		if (onClick != null)
 			button.onClick.AddListener(onClick);
+		return go;
+	}
+
+	// A notice is a button without a label of its own: its helper's texts say what it is.
+	static GameObject Notice(GameObject prefabs, string name)
+	{
+		var go = Child(prefabs, name);
+		go.AddComponent<Button>();
 		return go;
 	}
 
