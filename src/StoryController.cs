@@ -110,8 +110,8 @@ public class StoryController : MonoBehaviour {
 		parameters.Add ("title", story.data.title);
 		parameters.Add ("name", story.Name);
 		parameters.Add ("chapter", story.data.chapter);
-		parameters.Add ("passage_id", story.Passages[checkPoint.node - 1].PID);
-		parameters.Add ("passage_name" , story.Passages[checkPoint.node - 1].Name);
+		parameters.Add ("passage_id", story.Passages[System.Math.Max(checkPoint.node, 1) - 1].PID);
+		parameters.Add ("passage_name" , story.Passages[System.Math.Max(checkPoint.node, 1) - 1].Name);
 		parameters.Add ("full_version_type", StoreController.instance.GetFullVersionType());
 		Pops.instance.PostTelemetry("chapter_reset", parameters);
 		#endif

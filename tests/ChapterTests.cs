@@ -117,10 +117,6 @@ public class ChapterTests
 		using (var game = Three())
 		{
 			game.Click("Chapters");
-			game.Click("Chapter 1");
-			game.Click("Go");
-			game.Click("Menu");
-			game.Click("Chapters");
 			game.Click("Chapter 2");
 			game.Click("Close");
 			game.Click("Chapter 2");
