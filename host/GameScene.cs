@@ -16,6 +16,8 @@ public static class GameScene
 		var prefabs = Child(root, "Prefabs");
 		prefabs.SetActive(false);
 
+		// Managers come first, so their Awake has run when the Canvas's objects are enabled.
+		var managers = Child(root, "Managers");
 		var canvas = Child(root, "Canvas");
 		canvas.AddComponent<Canvas>();
 		canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080, 1920);
@@ -34,7 +36,6 @@ public static class GameScene
 		views.viewRelations = BuildRelations(canvas, prefabs);
 		views.viewPlane = BuildPlane(canvas);
 
-		var managers = Child(root, "Managers");
 		managers.AddComponent<AppStart>();
 		managers.AddComponent<Pops>();
 		managers.AddComponent<PopsInventory>();
@@ -267,7 +268,7 @@ public static class GameScene
 		font.fontTypeDropdown.onValueChanged.AddListener(font.OnChangeFontFamily);
 		game.qualitySlider = Slider(go, "Quality", 0, 5, game.SetQualityLevel);
 
-		var sources = Child(go, "Audio");
+		var sources = Child(sound.gameObject, "Audio");
 		sound.music = sources.AddComponent<AudioSource>();
 		sound.click1 = Child(sources, "Click").AddComponent<AudioSource>();
 		sound.click1.clip = AudioClip.Create("click", 1, 1, 44100, false);

@@ -114,7 +114,7 @@ public class AccountTests
 		}
 	}
 
-	[Fact(Skip = "host/GameScene.cs: the news feed polls in OnEnable before Pops.Awake (Canvas is built before Managers); see report")]
+	[Fact]
 	public void NewsFeedRotatesTitlesAndOpensTheShownOne()
 	{
 		using (var game = new TestGame().Start())

@@ -42,7 +42,7 @@ public class AppTests
 		}
 	}
 
-	[Fact(Skip = "host/GameScene.cs: the audio sources sit under the inactive Options view, so FindObjectsOfType misses them; see report")]
+	[Fact]
 	public void SoundsPlayAndStopByKind()
 	{
 		using (var game = new TestGame().Start())
