@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11-15 and 21: register, log in, reset password, full version, news feed, offers; the inventory's products rule.
+// Jobs 11-15 and 21: register, log in (also offline), reset password, full version, news feed, offers; the inventory's products rule.
 public class AccountTests
 {
 	[Fact]
@@ -34,8 +34,11 @@ public class AccountTests
 	{
 		using (var game = new TestGame().Start())
 		{
+			game.Server.Dispose();
+			Assert.Contains("offline", game.LogIn("ann@example.com", "wrong1"));
+			game.StartServer();
 			game.Register("ann@example.com", "secret1");
-			Assert.Contains("Failure", game.LogIn("ann@example.com", "wrong1"));
+			Assert.Contains("Failure", game.Click("Log in"));
 			Assert.False(Pops.instance.IsLoggedIn());
 			game.Type("Password", "secret1");
 			Assert.Contains("] Chapters", game.Click("Log in"));
