@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace BestHTTP
 {
-    public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+    public enum HTTPMethods { Get, Post, Put }
 
     public enum HTTPRequestStates { Initial, Processing, Finished, Error, ConnectionTimedOut, TimedOut }
 
@@ -17,7 +17,6 @@ namespace BestHTTP
 
     public class HTTPResponse
     {
-        public int StatusCode { get; internal set; }
         public byte[] Data { get; internal set; }
         public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
     }
@@ -102,7 +101,7 @@ namespace BestHTTP
                     {
                         MemoryStream body = new MemoryStream();
                         reply.Content.ReadAsStream(cancel.Token).CopyTo(body);
-                        Response = new HTTPResponse { StatusCode = (int)reply.StatusCode, Data = body.ToArray() };
+                        Response = new HTTPResponse { Data = body.ToArray() };
                     }
                     State = HTTPRequestStates.Finished;
                 }

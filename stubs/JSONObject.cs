@@ -25,7 +25,7 @@ public class JSONObject
     public JSONObject() { }
 
     // Parses text; text that is not JSON gives an empty object. The other parameters are accepted and ignored.
-    public JSONObject(string text, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false)
+    public JSONObject(string text, int maxDepth, bool storeExcessLevels, bool strict)
     {
         if (string.IsNullOrWhiteSpace(text)) return;
         try

@@ -159,11 +159,6 @@ namespace OrbCreationExtensions
             return key == null ? null : table[key];
         }
 
-        public static object GetValue(this Hashtable table, object key, object defaultValue)
-        {
-            return key != null && table.ContainsKey(key) ? table[key] : defaultValue;
-        }
-
         public static string GetString(this Hashtable table, object key)
         {
             return table.GetString(key, null);
@@ -202,13 +197,8 @@ namespace OrbCreationExtensions
             return defaultValue;
         }
 
+        // Bools as stored, "true"/"false" and numbers converted (non-zero is true); anything else gives false.
         public static bool GetBool(this Hashtable table, object key)
-        {
-            return table.GetBool(key, false);
-        }
-
-        // Bools as stored, "true"/"false" and numbers converted (non-zero is true).
-        public static bool GetBool(this Hashtable table, object key, bool defaultValue)
         {
             object v = table.GetValue(key);
             if (v is bool) return (bool)v;
@@ -219,41 +209,31 @@ namespace OrbCreationExtensions
                 string s = ((string)v).Trim();
                 if (bool.TryParse(s, out b)) return b;
                 if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return d != 0;
-                return defaultValue;
+                return false;
             }
             if (v is IConvertible)
             {
                 try { return Convert.ToDouble(v, CultureInfo.InvariantCulture) != 0; } catch (Exception) { }
             }
-            return defaultValue;
-        }
-
-        public static Hashtable GetHashtable(this Hashtable table, object key)
-        {
-            return table.GetHashtable(key, null);
+            return false;
         }
 
         // A stored ArrayList gives its first Hashtable.
-        public static Hashtable GetHashtable(this Hashtable table, object key, Hashtable defaultValue)
+        public static Hashtable GetHashtable(this Hashtable table, object key)
         {
             object v = table.GetValue(key);
             if (v is Hashtable) return (Hashtable)v;
             if (v is ArrayList && ((ArrayList)v).Count > 0 && ((ArrayList)v)[0] is Hashtable) return (Hashtable)((ArrayList)v)[0];
-            return defaultValue;
-        }
-
-        public static ArrayList GetArrayList(this Hashtable table, object key)
-        {
-            return table.GetArrayList(key, null);
+            return null;
         }
 
         // A single stored Hashtable gives a one-element ArrayList.
-        public static ArrayList GetArrayList(this Hashtable table, object key, ArrayList defaultValue)
+        public static ArrayList GetArrayList(this Hashtable table, object key)
         {
             object v = table.GetValue(key);
             if (v is ArrayList) return (ArrayList)v;
             if (v is Hashtable) return new ArrayList { v };
-            return defaultValue;
+            return null;
         }
     }
 

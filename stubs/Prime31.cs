@@ -15,15 +15,7 @@ namespace Prime31
         }
     }
 
-    public class GoogleSkuInfo
-    {
-        public string productId;
-
-        public override string ToString()
-        {
-            return "<GoogleSkuInfo> productId: " + productId;
-        }
-    }
+    public class GoogleSkuInfo { }
 
     public static class GoogleIABManager
     {

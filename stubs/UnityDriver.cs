@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public static bool Click(Button button)
         {
-            if (button == null || !button.gameObject.activeInHierarchy || !button.enabled || !button.interactable) return false;
+            if (button == null || !button.gameObject.activeInHierarchy || !button.interactable) return false;
             try { button.onClick.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             return true;
         }

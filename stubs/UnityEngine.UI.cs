@@ -53,7 +53,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : Graphic
@@ -66,7 +65,6 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         public bool interactable = true;
-        public virtual void Select() { }
     }
 
     public class Button : Selectable
@@ -80,7 +78,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue = 0f, maxValue = 1f;
-        public bool wholeNumbers;
         float _value;
 
         // Clamped to the range; fires onValueChanged only on a change.
@@ -90,7 +87,6 @@ namespace UnityEngine.UI
             set
             {
                 var v = Math.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = (float)Math.Round(v);
                 if (v == _value) return;
                 _value = v;
                 onValueChanged.Invoke(v);
@@ -103,15 +99,12 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         public class DropdownEvent : UnityEvent<int> { }
 
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
-        public Text captionText;
         int _value;
 
         // Ignored without options; clamped to them; fires onValueChanged only on a change.
@@ -124,13 +117,9 @@ namespace UnityEngine.UI
                 var v = Math.Clamp(value, 0, options.Count - 1);
                 if (v == _value) return;
                 _value = v;
-                if (captionText != null) captionText.text = options[v].text;
                 onValueChanged.Invoke(v);
             }
         }
-
-        public void AddOptions(List<string> texts) { foreach (var t in texts) options.Add(new OptionData(t)); }
-        public void ClearOptions() { options.Clear(); _value = 0; }
     }
 
     public class InputField : Selectable
@@ -157,21 +146,18 @@ namespace UnityEngine.UI
         }
 
         public bool isFocused => focused;
-        public override void Select() { focused = true; }
-        public void ActivateInputField() { focused = true; }
+        public void Select() { focused = true; }
         public void DeactivateInputField() { focused = false; }
     }
 
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition = 1f;
-        public float horizontalNormalizedPosition;
     }
 
     public class LayoutElement : MonoBehaviour
     {
-        public float preferredWidth = -1, preferredHeight = -1, minWidth = -1, minHeight = -1;
+        public float preferredHeight = -1;
     }
 
     public class CanvasScaler : MonoBehaviour

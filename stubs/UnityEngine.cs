@@ -21,15 +21,12 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object => (T)Clone(original, parent);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
 
-        static Object Clone(Object original, Transform parent)
+        static Object Clone(Object original)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is GameObject || original is Component)
@@ -40,7 +37,6 @@ namespace UnityEngine
                 var copy = CloneTree(src, map, pairs);
                 copy.name = src.name + "(Clone)";
                 foreach (var (s, d) in pairs) CopyFields(s, d, map);
-                if (parent != null) copy.Attach(parent.gameObject);
                 Lifecycle.Refresh(copy);
                 return (Object)map[original];
             }
@@ -51,7 +47,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var go = new GameObject(src.name) { tag = src.tag, layer = src.layer };
+            var go = new GameObject(src.name) { tag = src.tag };
             go.self = src.self;
             map[src] = go; map[src.transform] = go.transform;
             pairs.Add((src.transform, go.transform));
@@ -124,22 +120,18 @@ namespace UnityEngine
         readonly RectTransform _transform;
 
         public string tag = "Untagged";
-        public int layer;
 
-        public GameObject(string name = "New Game Object", params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             _transform = new RectTransform { go = this };
             comps.Add(_transform);
             StandIn.all.Add(this);
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => self;
         public bool activeInHierarchy => self && (parent == null || parent.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -160,8 +152,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return _transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             comps.Add(c);
@@ -174,12 +165,6 @@ namespace UnityEngine
         {
             foreach (var c in comps) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
-        }
-        public T[] GetComponents<T>()
-        {
-            var r = new List<T>();
-            foreach (var c in comps) if (!c.destroyed && c is T t) r.Add(t);
-            return r.ToArray();
         }
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -209,7 +194,6 @@ namespace UnityEngine
             foreach (var go in StandIn.all) if (!go.destroyed && go.tag == tag && go.activeInHierarchy) return go;
             return null;
         }
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 
     public class Component : Object
@@ -218,23 +202,17 @@ namespace UnityEngine
         internal bool awoken, live, started;
 
         public GameObject gameObject => go;
-        public Transform transform => go?.transform;
-        public override string name { get => go?.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
+        public override string name => go?.name;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         public Vector3 localPosition;
-        public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => go.parent?.transform; set => SetParent(value); }
+        public Transform parent => go.parent?.transform;
         public int childCount => go.children.Count;
         public Transform GetChild(int index) => go.children[index].transform;
         public Vector3 position
@@ -244,22 +222,12 @@ namespace UnityEngine
         }
         public Vector3 TransformPoint(Vector3 point) => position + point;
 
-        public void SetParent(Transform newParent, bool worldPositionStays = true)
+        public void SetParent(Transform newParent, bool worldPositionStays)
         {
             var world = position;
             go.Attach(newParent?.gameObject);
             if (worldPositionStays) position = world;
             Lifecycle.Refresh(go);
-        }
-        public void SetAsLastSibling()
-        {
-            if (go.parent == null) return;
-            go.parent.children.Remove(go); go.parent.children.Add(go);
-        }
-        public void SetSiblingIndex(int index)
-        {
-            if (go.parent == null) return;
-            var l = go.parent.children; l.Remove(go); l.Insert(Math.Clamp(index, 0, l.Count), go);
         }
 
         // Finds a direct child by name ("a/b" walks down), inactive ones included.
@@ -276,33 +244,16 @@ namespace UnityEngine
             return t;
         }
         public Transform FindChild(string n) => Find(n);
-
-        public IEnumerator GetEnumerator()
-        {
-            foreach (var ch in go.children.ToArray()) yield return ch.transform;
-        }
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition;
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 
-    public class Behaviour : Component
-    {
-        internal bool _enabled = true;
-        public bool enabled
-        {
-            get => _enabled;
-            set { if (_enabled == value) return; _enabled = value; if (go != null) Lifecycle.Update(this); }
-        }
-        public bool isActiveAndEnabled => _enabled && go != null && go.activeInHierarchy;
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -321,32 +272,24 @@ namespace UnityEngine
         {
             foreach (var co in StandIn.coroutines.ToArray()) if (co.owner == this && co.root == routine) co.Stop();
         }
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) routine.Stop();
-        }
         public void StopAllCoroutines()
         {
             foreach (var co in StandIn.coroutines.ToArray()) if (co.owner == this) co.Stop();
         }
     }
 
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation = true;
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator root;
@@ -428,7 +371,7 @@ namespace UnityEngine
             if (!(c is MonoBehaviour mb) || c.destroyed) return;
             var go = c.gameObject;
             if (!mb.awoken && go.activeInHierarchy) { mb.awoken = true; Call(mb, "Awake"); }
-            bool should = mb.awoken && go.activeInHierarchy && mb.enabled;
+            bool should = mb.awoken && go.activeInHierarchy;
             if (should && !mb.live) { mb.live = true; Call(mb, "OnEnable"); }
             else if (!should && mb.live)
             {
@@ -442,21 +385,10 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
-    public abstract class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class MultilineAttribute : PropertyAttribute
-    {
-        public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
-    }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
+    public sealed class MultilineAttribute : Attribute { }
 }

@@ -14,12 +14,10 @@ namespace TMPro
         public FaceInfo fontInfo = new FaceInfo();
     }
 
-    public class TMP_Text : Graphic
+    public class TextMeshProUGUI : Graphic
     {
         public string text = "";
         public float fontSize = 36f;
         public TMP_FontAsset font;
     }
-
-    public class TextMeshProUGUI : TMP_Text { }
 }
