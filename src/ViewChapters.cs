@@ -8,7 +8,7 @@ public class ViewChapters : View
 	public GameObject chapterContainer;
 	private List<GameObject> children = new List<GameObject>();
 
-	override public void Enter()
+	public override void Enter()
 	{
 		SetActive (true);
 		StartCoroutine (WaitForAnimation (animationEnter));

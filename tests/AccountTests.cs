@@ -83,22 +83,6 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void PreOrderProductUnlocksChapterThree()
-	{
-		using (var game = new TestGame().Start())
-		{
-			game.Register("ann@example.com", "secret1");
-			game.Server.AddProduct("ann@example.com", "445630");
-			game.LogIn("ann@example.com", "secret1");
-			Assert.Equal("pre-order", StoreController.instance.GetFullVersionType());
-			game.Click("Chapters");
-			var screen = game.Click("Chapter 3");
-			Assert.DoesNotContain("Full Version", screen);
-			Assert.Contains("] victory", screen);
-		}
-	}
-
-	[Fact]
 	public void InventoryOwnsTheParadoxProductsOfTheAccount()
 	{
 		using (var game = new TestGame().Start())

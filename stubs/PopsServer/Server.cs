@@ -23,7 +23,7 @@ namespace PopsServer
 
 		class Account
 		{
-			public string email, password, userid;
+			public string password, userid;
 			public List<string> products = new List<string>();
 		}
 
@@ -36,7 +36,6 @@ namespace PopsServer
 		readonly object gate = new object();
 		readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
 		readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
-		readonly Dictionary<string, List<int>> claimedOffers = new Dictionary<string, List<int>>();
 		int nextUserId = 1000;
 		readonly string staticFolder;
 		HttpListener listener;
@@ -188,7 +187,7 @@ namespace PopsServer
 			if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password) || accounts.ContainsKey(email))
 				return Failure;
 			if (++nextUserId == 1234) nextUserId++; // 1234 is the game's "no user" id
-			Account account = new Account { email = email, password = password, userid = nextUserId.ToString() };
+			Account account = new Account { password = password, userid = nextUserId.ToString() };
 			accounts[email] = account;
 			return new JsonObject { ["result"] = "Success", ["userid"] = account.userid }.ToJsonString();
 		}
@@ -236,11 +235,7 @@ namespace PopsServer
 				return Failure;
 			// Lenient: any "id" number in the offers file counts as an offer id (PopsOffer reads "id").
 			bool known = Regex.Matches(offers, "\"id\"\\s*:\\s*\"?(\\d+)").Cast<Match>().Any(x => x.Groups[1].Value == offer.ToString());
-			if (!known) return Failure;
-			List<int> claimed;
-			if (!claimedOffers.TryGetValue(userid, out claimed)) claimedOffers[userid] = claimed = new List<int>();
-			claimed.Add(offer);
-			return Success;
+			return known ? Success : Failure;
 		}
 
 		string Telemetry(string body)
