@@ -1,5 +1,6 @@
 // The start's screen: prints the visible texts and numbered controls of active objects, and turns a
-// line of input into a click, a typed text, a picked option, a slider value or the Escape key.
+// line of input into a click, a typed text, a picked option, a slider value, the Escape key or a
+// switch away and back. Images show as a line in parentheses with what differs from an untouched one.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -43,6 +44,9 @@ public static class HostScreen
 		string text = TextOf(go);
 		if (!string.IsNullOrEmpty(text))
 			screen.AppendLine(text);
+		string image = ImageOf(go);
+		if (image != null)
+			screen.AppendLine(image);
 		for (int i = 0; i < go.transform.childCount; i++)
 			Visit(go.transform.GetChild(i).gameObject, screen);
 	}
@@ -54,6 +58,23 @@ public static class HostScreen
 			return text.text;
 		var tmp = go.GetComponent<TextMeshProUGUI>();
 		return tmp != null ? tmp.text : null;
+	}
+
+	// "(name: sprite, fill F, colour)" with only what differs from an untouched image; null when
+	// there is no image, it is invisible (alpha 0) or nothing differs.
+	static string ImageOf(GameObject go)
+	{
+		var image = go.GetComponent<Image>();
+		if (image == null || image.color.a <= 0f)
+			return null;
+		var parts = new List<string>();
+		if (image.sprite != null)
+			parts.Add(image.sprite.name);
+		if (image.fillAmount < 1f)
+			parts.Add("fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
+		if (image.color != Color.white)
+			parts.Add(image.color.ToString());
+		return parts.Count == 0 ? null : "(" + go.name + ": " + string.Join(", ", parts) + ")";
 	}
 
 	static string Describe(Component control)
@@ -86,13 +107,21 @@ public static class HostScreen
 			Labels(go.transform.GetChild(i).gameObject, label);
 	}
 
-	/// <summary>Carries out one line of input: "N", "N text" or "esc".</summary>
+	/// <summary>Carries out one line of input: "N", "N text", "esc" or "away".</summary>
 	public static void Apply(string line)
 	{
 		line = line.Trim();
 		if (line == "esc")
 		{
 			StandIn.PressKey(KeyCode.Escape);
+			return;
+		}
+		if (line == "away")
+		{
+			// The player switches to another app and back: focus lost, one frame, focus regained.
+			StandIn.SendFocus(false);
+			StandIn.RunFrame();
+			StandIn.SendFocus(true);
 			return;
 		}
 		int space = line.IndexOf(' ');
