@@ -543,8 +543,8 @@ public class FormatParser {
             textAndImages.Add(text.Substring(m.Index, (last + 1) - m.Index));
         }
 
-        if (lastIndex < text.Length - 1) {
-            textAndImages.Add(text.Substring(lastIndex, (text.Length - 1) - lastIndex));
+        if (lastIndex < text.Length) {
+            textAndImages.Add(text.Substring(lastIndex, text.Length - lastIndex));
         }
 
         return textAndImages;
@@ -876,7 +876,7 @@ public class FormatParser {
 
         // A quoted phrase of word characters, spaces and "/" is kept as one token. parsed[0] is
         // the tag word itself.
-        MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(matchValue, @"\w+|[""&quot;][\/\w\s]*[""&quot;]");
+        MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(matchValue, @"\w+|(""|&quot;)[\/\w\s]*(""|&quot;)");
         string[] parsed = new string[matches.Count];
         int index = 0;
 
@@ -894,14 +894,14 @@ public class FormatParser {
             result = new TextEffect(parsed[1], parsed[2]);
         } else if (parsed.Length == 4) {
             int delay = 0;
-            Int32.TryParse(parsed[2], out delay);
-            result = new TextEffect(parsed[1], parsed[3], delay);
+            Int32.TryParse(parsed[3], out delay);
+            result = new TextEffect(parsed[1], parsed[2], delay);
         } else if (parsed.Length == 5) {
             int delay = 0;
-            Int32.TryParse(parsed[2], out delay);
+            Int32.TryParse(parsed[3], out delay);
             int duration = 0;
-            Int32.TryParse(parsed[3], out duration);
-            result = new TextEffect(parsed[1], parsed[4], delay, duration);
+            Int32.TryParse(parsed[4], out duration);
+            result = new TextEffect(parsed[1], parsed[2], delay, duration);
         }
 
         return result;

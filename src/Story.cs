@@ -91,9 +91,8 @@ public class PassageLink
         }
 
         name = name.Trim();
-        // A colon followed by optional spaces and one of the characters &, (, a, m, p, ; or )
-        // marks a requirement.
-        Match requirementMatch = Regex.Match(name, ":[\\s]*[&(&amp;)]");
+        // A colon followed by optional spaces and & (or &amp;) marks a requirement.
+        Match requirementMatch = Regex.Match(name, ":[\\s]*(&|&amp;)");
         if(requirementMatch.Success)
         {
             int indexStart = requirementMatch.Index + 1;

@@ -62,11 +62,21 @@ public class FormatParserTests
 		Assert.True(loop.IsRequirementSuccessful(new Hashtable { { "$skill", 4 } }));
 		Assert.False(loop.IsRequirementSuccessful(new Hashtable { { "$skill", 3 } }));
 		Assert.True(forms.First().IsRequirementSuccessful(new Hashtable()));
+		Assert.Null(new PassageLink("[[Wait|Day: morning]]").Requirement);
 		var links = FormatParser.ParsePassageLinks("Hi [[A]] and [[B|C]]");
 		Assert.Equal("Hi  and ", links.text);
 		Assert.Equal(new[] { "A", "C" }, links.links.Select(l => l.Name));
 		var none = Assert.Single(FormatParser.ParsePassageLinks("The end.").links);
 		Assert.Equal("Game Over/gameover", none.Text + "/" + none.Name);
+	}
+
+	[Fact]
+	public void EffectTagsReadQuotedTextDelayAndDuration()
+	{
+		var effects = new[] { "[effect smudge &quot;the balloon&quot;]", "[effect smudge \"the balloon\" 7]", "[effect smudge &quot;the balloon&quot; 7 40]" }
+			.Select(FormatParser.ParseTextEffectFromTag);
+		Assert.Equal(new[] { "smudge the balloon 2 5", "smudge the balloon 7 5", "smudge the balloon 7 40" },
+			effects.Select(e => e.type + " " + e.text + " " + e.delay + " " + e.duration));
 	}
 
 	[Fact]

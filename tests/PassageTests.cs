@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -34,7 +35,8 @@ public class PassageTests
 	[Fact]
 	public void ImageSmudgeAnimationAndSoundAreAdded()
 	{
-		using (var game = Game("Start", "Look.\n[image placeholder]\n[effect smudge balloon]\n[animation play takeoff]\n[sound engine]\n[sound missing]\n[[Go|End]]"))
+		using (var game = Game("Start", "Look.\n[image placeholder]\n[effect smudge balloon]\n[animation play takeoff]\n[sound engine]\n[sound missing]\n"
+			+ "[effect smudge \"the balloon\" 2]\n[[Go|End]]\nHold on."))
 		{
 			File.WriteAllBytes(Directory.CreateDirectory(Path.Combine(game.ResourcesPath, "Sounds")).FullName + "/engine.wav", new byte[44]);
 			game.Start();
@@ -43,6 +45,8 @@ public class PassageTests
 			Assert.Equal("takeoff", Page.GetComponentInChildren<Animator>().lastTrigger);
 			Assert.Equal("engine", Assert.Single(Page.GetComponentsInChildren<AudioSource>()).clip.name);
 			Assert.DoesNotContain("(revealed)", game.Screen());
+			Assert.Equal(2, Regex.Matches(game.Screen(), @"\] \(smudged ink\)\n").Count);
+			Assert.Contains("\nHold on.\n", game.Screen());
 			Assert.Contains("(revealed)", game.Click("(smudged ink)"));
 			Assert.True(Page.GetComponentInChildren<RemoveInkSmudge>().GetComponent<Image>().color.a <= 0.3f);
 		}
