@@ -37,10 +37,10 @@ public class AdjustHeight: MonoBehaviour
         Debug.Log("Update height");
         if (canvasScaler != null)
         {
-            if (localHeight + extraMargin < canvasScaler.referenceResolution.y)
+            if (localHeight < canvasScaler.referenceResolution.y - extraMargin * 1.5f)
             {
                 // Example: reference 1920, margin 100 and height 1000 gives 1770, and then 1870
-                // after the margin below is added.
+                // after the margin below is added; a taller target keeps its own height.
                 localHeight = canvasScaler.referenceResolution.y - extraMargin * 1.5f;
             }
         }

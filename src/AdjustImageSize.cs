@@ -46,7 +46,8 @@ public class AdjustImageSize : MonoBehaviour
         if (image.preferredWidth == image.sprite.rect.height * scaleRatio)
             return;
         LayoutElement layoutEl = GetComponent<LayoutElement>();
-        // Unlike the branch above, this throws when no LayoutElement is present.
+        if (layoutEl == null)
+            return;
         layoutEl.preferredHeight = image.sprite.rect.height * scaleRatio;
     }
 

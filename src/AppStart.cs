@@ -9,7 +9,7 @@ public class AppStart : MonoBehaviour
 
     /// <summary>
     /// Runs once, from the first Update. Three outcomes follow: no saved session, auto login
-    /// success, or auto login failure.
+    /// success, or auto login failure; with autoLogin off, a saved session goes straight on.
     /// </summary>
     IEnumerator Init()
     {
@@ -43,6 +43,10 @@ public class AppStart : MonoBehaviour
                 {
                     OnFailAutoLogin();
                 });
+        }
+        else
+        {
+            GameController.instance.InitAfterLogin();
         }
     }
 

@@ -101,8 +101,15 @@ public class GameController : MonoBehaviour
         }
         BinaryFormatter bf = new BinaryFormatter();
         FileStream file = File.Open(Application.persistentDataPath + savePath, FileMode.Open);
-        GameData data = (GameData)bf.Deserialize (file);
-        file.Close ();
+        GameData data;
+        // A save that can't be read (corrupt, or from another version) counts as none.
+        try {
+            data = (GameData)bf.Deserialize (file);
+        } catch (Exception) {
+            return;
+        } finally {
+            file.Close ();
+        }
 
         currentStoryName = data.currentStory;
         ownedStories = data.ownedStories;

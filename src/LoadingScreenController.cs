@@ -30,13 +30,14 @@ public class LoadingScreenController : MonoBehaviour {
 	}
 
     public void Show(string title = "Loading...") {
+        StopAllCoroutines ();
         loadingScreen.SetActive(true);
         canvasGroup.alpha = 1;
         this.titleText.text = title;
     }
 
     public void Hide() {
-        StopCoroutine (FadeOut ());
+        StopAllCoroutines ();
         StartCoroutine (FadeOut());
     }
 

@@ -31,6 +31,7 @@ public class NewsFeedController : MonoBehaviour {
         Pops.instance.LoadNewsFeed((JSONObject response) =>
         {
             this.entries = response.GetField("entries");
+            this.currentIndex = 0;
         });
 
     }
@@ -39,7 +40,7 @@ public class NewsFeedController : MonoBehaviour {
     {
         while (true)
         {
-            if (this.entries != null)
+            if (this.entries != null && this.entries.list.Count > 0)
             {
                 feedText.text = this.entries.list[currentIndex].GetField("title").str;
                 currentUrlField = this.entries.list[currentIndex].GetField("url");
@@ -82,7 +83,7 @@ public class NewsFeedController : MonoBehaviour {
     }
 
     private void OnDisable() {
-        StopCoroutine(UpdateNewsFeed());
+        StopAllCoroutines();
         toggleButton.onClick.RemoveListener(OnClickToggle);
         newsButton.onClick.RemoveListener(OnClickNews);
     }

@@ -195,7 +195,7 @@ public class SoundController : MonoBehaviour {
 		AudioSource[] audioSources = FindObjectsOfType<AudioSource>();
 
 		foreach (AudioSource audioSource in audioSources) {
-			if (audioSource.isPlaying) {
+			if (audioSource.isPlaying && audioSource.clip != null) {
 				audioSource.volume = GetTypeVolume(audioSource.clip);
 			}
 		}
@@ -209,7 +209,7 @@ public class SoundController : MonoBehaviour {
 		AudioSource[] audioSources = FindObjectsOfType<AudioSource>();
 
 		foreach (AudioSource audioSource in audioSources) {
-			if (audioSource.isPlaying) {
+			if (audioSource.isPlaying && audioSource.clip != null) {
 				audioSource.volume = GetTypeVolume(audioSource.clip);
 			}
 		}
@@ -223,7 +223,7 @@ public class SoundController : MonoBehaviour {
 		AudioSource[] audioSources = FindObjectsOfType<AudioSource>();
 
 		foreach (AudioSource audioSource in audioSources) {
-			if (audioSource.isPlaying) {
+			if (audioSource.isPlaying && audioSource.clip != null) {
 				audioSource.volume = GetTypeVolume(audioSource.clip);
 			}
 		}

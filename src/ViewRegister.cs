@@ -39,14 +39,14 @@ public class ViewRegister : View
     {
         // Prepending "Language" makes index 0 of each array a placeholder, so dropdown index 0
         // maps to it and ValidateLanguage rejects it. Codes and locales must keep the same line
-        // order so a dropdown index picks the matching code.
-        languageCodes = Regex.Split("Language\n" + csvLanguageCodes, "\n");
-        languageLocales = Regex.Split("Language\n" + csvLanguageLocale, "\n");
-        countryCodes = Regex.Split("Country\n" + csvCountryCodes, "\n");
-        countryLocales = Regex.Split("Country\n" + csvCountryLocale, "\n");
+        // order so a dropdown index picks the matching code. Blank lines are dropped by the split
+        // from codes and locales alike, so they stay aligned.
+        languageCodes = Regex.Split("Language\n" + csvLanguageCodes, "\n\\s*");
+        languageLocales = Regex.Split("Language\n" + csvLanguageLocale, "\n\\s*");
+        countryCodes = Regex.Split("Country\n" + csvCountryCodes, "\n\\s*");
+        countryLocales = Regex.Split("Country\n" + csvCountryLocale, "\n\\s*");
 
-        // Blank locale lines are skipped for the dropdown but stay in languageCodes, so a blank
-        // line before the last entry shifts every later option off its code.
+        // A blank line left at the very end (a trailing line break) adds no option.
         for (int i = 0; i < languageLocales.Length; i++)
         {
             var line = languageLocales[i];
@@ -86,8 +86,8 @@ public class ViewRegister : View
             this.monthDropdown.options.Add(new Dropdown.OptionData(month.ToString("MMMM")));
         }
 
-        // All months offer 31 days; an impossible date such as 31 for a 30-day month is not caught
-        // by ValidateDay and reaches the DateTime constructor.
+        // All months offer 31 days; a day past the chosen month's end (31 April) is refused with
+        // the day message before the date is built.
         for (int i = 1; i <= 31; i++)
         {
             this.dayDropdown.options.Add(new Dropdown.OptionData(i.ToString()));
@@ -207,7 +207,7 @@ public class ViewRegister : View
             return;
         }
 
-        if (!ValidateDay(day))
+        if (!ValidateDay(day) || Convert.ToInt32(day) > DateTime.DaysInMonth(Convert.ToInt32(year), month))
         {
             this.errorMessage.text += "Please select day.";
             return;

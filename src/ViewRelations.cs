@@ -39,6 +39,8 @@ public class ViewRelations : View
 		// Destroy all children.
 		foreach (GameObject child in children)
 		{
+			// The icon sprite was made for this row in Render; it goes with the row.
+			GameObject.Destroy (child.GetComponent<SkillBarHelper> ().image.sprite);
 			GameObject.Destroy (child);
 		}
 		children.Clear ();

@@ -36,6 +36,8 @@ public class ViewSkills : View
 		// Destroy all children.
 		foreach (GameObject child in children)
 		{
+			// The icon sprite was made for this row in Render; it goes with the row.
+			GameObject.Destroy (child.GetComponent<SkillBarHelper> ().image.sprite);
 			GameObject.Destroy (child);
 		}
 		children.Clear ();

@@ -17,7 +17,8 @@ public class AccountTests
 			foreach (var (message, field, value) in new[] { ("Email is invalid.", "Email", "ann@example.com"), ("Password is invalid.", "Password", "passw"),
 				("Password is invalid.", "Password", "secret1"), ("Password doesn't match.", "Confirm password", "secret1"),
 				("Please select a country.", "Country", "1"), ("Please select a language.", "Language", "1"),
-				("Please select year.", "Year", (DateTime.Today.Year - 1901).ToString()), ("Birth date is invalid.", "Year", "80") })
+				("Please select year.", "Year", (DateTime.Today.Year - 1901).ToString()), ("Birth date is invalid.", "Day", "30"),
+				("Birth date is invalid.", "Month", "3"), ("Please select day.", "Day", "29"), ("Birth date is invalid.", "Year", "80") })
 			{
 				Assert.Contains(message, game.Click("Register"));
 				game.Type(field, value);

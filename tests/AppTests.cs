@@ -81,6 +81,10 @@ public class AppTests
 			game.Type("Password", "secret1");
 			HostScreen.Apply(game.Control("Log in").ToString());
 			Assert.Contains("Loading Checkpoints ...", game.Screen());
+			LoadingScreenController.instance.Show();
+			StandIn.RunSeconds(2);
+			Assert.Contains("Loading...", game.Screen());
+			LoadingScreenController.instance.Hide();
 			StandIn.RunSeconds(2);
 			Assert.DoesNotContain("Loading", game.Screen());
 			game.Click("Options");

@@ -26,14 +26,15 @@ public class ChapterTests
 	[Fact]
 	public void StoriesLoadFromResourcesAndSavesMoveToTheUserAfterLogin()
 	{
-		using (var game = new TestGame(Chapter("Alpha", 1, " #checkpoint"), Chapter("Beta", 4)).Start())
+		using (var game = new TestGame(Chapter("Alpha", 1, " #checkpoint"), Chapter("Beta", 4)))
 		{
-			var list = game.Click("Chapters");
+			string defaultSave = Path.Combine(game.DataPath, "game_1234_30.dat");
+			File.WriteAllText(defaultSave, "not a save");
+			var list = game.Start().Click("Chapters");
 			Assert.Contains("] Chapter 1 - Alpha title", list);
 			Assert.Contains("] Chapter 4 - Beta title", list);
 			game.Click("Chapter 1");
 			game.Click("Go");
-			string defaultSave = Path.Combine(game.DataPath, "game_1234_30.dat");
 			Assert.True(File.Exists(defaultSave));
 			game.Click("Menu");
 			game.Register("ann@example.com", "secret1");
