@@ -44,10 +44,10 @@ public class Pops : MonoBehaviour {
 		}
 		else if( instance != this ) {
             Destroy ( this );
+            return;
 		}
 
-		// Runs on every Awake, duplicates included, so each rebuild resets the routes to
-		// non-sandbox.
+		// Runs for the surviving instance only, so a duplicate leaves the chosen routes alone.
 		BuildRoutes( false );
 
 		InitTelemetry();
@@ -291,8 +291,8 @@ public class Pops : MonoBehaviour {
         // Event Data
         JSONObject eventInfo = JSONObject.arr;
         JSONObject eventStruct = new JSONObject();
-        // Local time with a literal Z suffix; the value is not converted to UTC.
-        eventStruct.AddField("timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+        // UTC time with a literal Z suffix.
+        eventStruct.AddField("timestamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
         eventStruct.AddField("event", eventName);
         eventStruct.AddField("key_values", eventArguments);
         

@@ -31,9 +31,8 @@ public class PopsInventory : MonoBehaviour {
 		(JSONObject response) => {
             Debug.Log("Products Success!");
             Debug.Log(response);
-            // If the "products" field is missing, GetField returns null and .list throws before
-            // the null check below.
-            List<JSONObject> products = response.GetField("products").list;
+            // A reply without a "products" field counts as no products.
+            List<JSONObject> products = response.GetField("products")?.list;
             if (products == null || products.Count == 0)
             {
                 callback();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Each parameter is a separate one-field object; numbers and bools are stored as strings.
@@ -24,8 +25,8 @@ public class TelemetryParameters {
     public void Add(string key, float value)
     {
         JSONObject obj = new JSONObject();
-        // Formatting uses the current culture, so 1.5 can come out as "1,5".
-        obj.AddField(key, value.ToString());
+        // Formatted without the device's culture, so 1.5 is always "1.5".
+        obj.AddField(key, value.ToString(CultureInfo.InvariantCulture));
         parameters.Add(obj);
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -34,7 +35,10 @@ public class AppTests
 			Assert.Equal(1, QualitySettings.GetQualityLevel());
 			game.Click("Back");
 			game.Click("Chapters");
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
 			game.Click("Chapter 1");
+			CultureInfo.CurrentCulture = culture;
 			Assert.Contains("telemetry: settings font_size=60 font_family=Sans master_volume=0.5 music_volume=0.25 effect_volume=0.75", game.Output.ToString());
 			var text = UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().First(t => t.text.Contains("Dawn over the field"));
 			Assert.Equal("Sans", text.font.fontInfo.Name);

@@ -12,6 +12,9 @@ public class StartTests
 			Assert.Contains("] Chapters", screen);
 			Assert.DoesNotContain("Continue", screen);
 			Assert.Contains("telemetry: start_has_never_logged_in", game.Output.ToString());
+			Pops.instance.BuildRoutes(true);
+			new UnityEngine.GameObject("Pops").AddComponent<Pops>();
+			Assert.Contains("/sandbox/", Pops.routes[Route.LOGIN]);
 		}
 	}
 
