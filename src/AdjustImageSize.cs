@@ -26,8 +26,8 @@ public class AdjustImageSize : MonoBehaviour
             return;
           
         float targetWidth = target.GetComponent<RectTransform>().GetWidth();
-        float mObjWidth = image.sprite.rect.width;
-        if (mObjWidth <= targetWidth)
+        float spriteWidth = image.sprite.rect.width;
+        if (spriteWidth <= targetWidth)
         {
             if (image.sprite == null)
                 return;
@@ -40,7 +40,7 @@ public class AdjustImageSize : MonoBehaviour
         
         // Example: sprite 800x400 inside a 400-wide target gives a ratio of 0.5 and a preferred
         // height of 200.
-        float scaleRatio = targetWidth / mObjWidth;
+        float scaleRatio = targetWidth / spriteWidth;
         // Compares the width against a height, so this early return seldom fires; the height is
         // then set again.
         if (image.preferredWidth == image.sprite.rect.height * scaleRatio)

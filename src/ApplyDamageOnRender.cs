@@ -8,12 +8,12 @@ using UnityEngine.UI;
 [RequireComponent (typeof(PassageDamageHelper))]
 public class ApplyDamageOnRender : MonoBehaviour {
 	
-	private PassageDamageHelper _pdh;
-	PassageDamageHelper pdh {
+	private PassageDamageHelper _helper;
+	PassageDamageHelper helper {
 		get {
-			if( _pdh == null )
-				_pdh = GetComponent<PassageDamageHelper>();
-			return _pdh;
+			if( _helper == null )
+				_helper = GetComponent<PassageDamageHelper>();
+			return _helper;
 		}
 	}
 	
@@ -26,7 +26,7 @@ public class ApplyDamageOnRender : MonoBehaviour {
 		mainCamera = GameObject.FindWithTag("MainCamera").GetComponent<Camera>();
 		rectTransform = GetComponent<RectTransform>();	
 		
-		DamageController.instance.AddTempDamage( pdh.damageVariable, pdh.damageValue );
+		DamageController.instance.AddTempDamage( helper.damageVariable, helper.damageValue );
 	}
 	
 	// Update is called once per frame
@@ -48,7 +48,7 @@ public class ApplyDamageOnRender : MonoBehaviour {
 		// The flag makes sure the removal happens only once, even though Update calls this every
 		// frame while visible.
 		if( !isVisible ){ // First time the object comes in-view.
-			DamageController.instance.RemoveTempDamage( pdh.damageVariable, pdh.damageValue );
+			DamageController.instance.RemoveTempDamage( helper.damageVariable, helper.damageValue );
 		}
 		
 		isVisible = true;

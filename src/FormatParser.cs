@@ -741,15 +741,15 @@ public class FormatParser {
         string substring = text.Substring(index, text.Length - index);
         MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(substring, @"\[|\]");
         int tagEnd = text.IndexOf("]", index);
-        int octothorpeCount = 0;
+        int bracketDepth = 0;
 
         foreach (Match m in matches) {
 
             if (m.Value == @"[") {
-                octothorpeCount++;
+                bracketDepth++;
             } else if (m.Value == @"]") {
-                octothorpeCount--;
-                if (octothorpeCount == 0) {
+                bracketDepth--;
+                if (bracketDepth == 0) {
                     tagEnd = index + m.Index;
                     break;
                 }

@@ -185,7 +185,7 @@ public class Story
     /// <summary>
     /// Returns the first passage whose name matches exactly, or null if none does.
     /// </summary>
-    public Passage GetPassagyByName(string name)
+    public Passage GetPassageByName(string name)
     {
         foreach(Passage p in Passages)
         {
@@ -205,8 +205,8 @@ public class Story
         int totalNr = 0;
         foreach(Passage p in Passages)
         {
-            var resulr = FormatParser.ParsePassageLinks(p.Text);
-            foreach(PassageLink link in resulr.links)
+            var result = FormatParser.ParsePassageLinks(p.Text);
+            foreach(PassageLink link in result.links)
             {
                 if(link.Name == "victory")
                 {
@@ -225,8 +225,8 @@ public class Story
         int totalNr = 0;
         foreach (Passage p in Passages)
         {
-            var resulr = FormatParser.ParsePassageLinks(p.Text);
-            foreach (PassageLink link in resulr.links)
+            var result = FormatParser.ParsePassageLinks(p.Text);
+            foreach (PassageLink link in result.links)
             {
                 if (link.Name == "gameover")
                 {

@@ -192,7 +192,7 @@ public class StoryController : MonoBehaviour {
 			#endif
 		} else {
 			Debug.Log ("Clicked passage: " + linkName);
-			Passage passage = story.GetPassagyByName (linkName);
+			Passage passage = story.GetPassageByName (linkName);
 
 			if (passage == null) {
 				Debug.Log ("Bad passage link!");

@@ -38,7 +38,7 @@ public class ViewPassage : View
     Story story;
     Passage passage;
     Hashtable variables;
-    PassageTextResult ptr;
+    PassageTextResult textResult;
     /// <summary>
     /// Content index to resume from when PlayPassage runs again; Render resets it to 0.
     /// </summary>
@@ -124,7 +124,7 @@ public class ViewPassage : View
     	}
     	passageChildren.Clear();
         stoppedContentIndex = 0;
-        ptr = new PassageTextResult();
+        textResult = new PassageTextResult();
 		// Scroll back to the top so a new passage is read from its start.
 		scrollView.GetComponent<ScrollRect>().verticalNormalizedPosition = 1f;
         passage = story.Passages[index];
@@ -143,17 +143,17 @@ public class ViewPassage : View
 
     /// <summary>
     /// Parses the passage and adds one child per content piece in order, then the choices. With
-    /// text left from an earlier parse, parsing continues from ptr.endIndex instead of the passage
+    /// text left from an earlier parse, parsing continues from textResult.endIndex instead of the passage
     /// start.
     /// </summary>
     void PlayPassage() {
-        if (ptr.text != null) {
-            ptr = FormatParser.ParsePassageText(ptr.text, ptr.endIndex, variables);
+        if (textResult.text != null) {
+            textResult = FormatParser.ParsePassageText(textResult.text, textResult.endIndex, variables);
         } else {
-            ptr = FormatParser.ParsePassageText(passage.Text, 0, variables);
+            textResult = FormatParser.ParsePassageText(passage.Text, 0, variables);
         }
 
-        PassageLinksResult links = FormatParser.ParsePassageLinks(ptr.text);
+        PassageLinksResult links = FormatParser.ParsePassageLinks(textResult.text);
 
         List<string> contents = FormatParser.SplitPassageText(links.text);
 
@@ -332,20 +332,20 @@ public class ViewPassage : View
     }
 
     void AddAnimationEffect(string t) {
-        GameObject gameObject = Instantiate(animationPrefab) as GameObject;
-        gameObject.transform.SetParent(page1.transform, false);
-        AnimationEffect te = FormatParser.ParseAnimationEffectFromTag(t);
+        GameObject animationObject = Instantiate(animationPrefab) as GameObject;
+        animationObject.transform.SetParent(page1.transform, false);
+        AnimationEffect animationEffect = FormatParser.ParseAnimationEffectFromTag(t);
 
-        Animator animator = gameObject.GetComponent<Animator>();
-        animator.SetTrigger(te.trigger);
+        Animator animator = animationObject.GetComponent<Animator>();
+        animator.SetTrigger(animationEffect.trigger);
 
-        Image image = gameObject.GetComponent<Image>();
+        Image image = animationObject.GetComponent<Image>();
         Color c = image.color;
 
         // Sizes the animation image to fit page1.
-        gameObject.GetComponent<AdjustImageSize>().SetTarget(page1);
+        animationObject.GetComponent<AdjustImageSize>().SetTarget(page1);
 
-        passageChildren.Add(gameObject);
+        passageChildren.Add(animationObject);
     }
 
     void AddText(string t) {

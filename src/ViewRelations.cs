@@ -57,10 +57,10 @@ public class ViewRelations : View
 				}
 
 				// We found a relation! Let's render it.
-				GameObject skillView = GameObject.Instantiate(relationPrefab);
-				skillView.transform.SetParent(relationContainer.transform, false);
+				GameObject relationView = GameObject.Instantiate(relationPrefab);
+				relationView.transform.SetParent(relationContainer.transform, false);
 
-				var helper = skillView.GetComponent<SkillBarHelper>();
+				var helper = relationView.GetComponent<SkillBarHelper>();
 
 				var fullName = helper.full_name;
 				fullName.text = currentVariables.GetString(key + "_name", "No name");
@@ -104,7 +104,7 @@ public class ViewRelations : View
 				}
 
 
-				children.Add (skillView);
+				children.Add (relationView);
 
 
 			}
