@@ -217,7 +217,7 @@ public class FormatParser {
             else if (plus > -1) {
 
                 // Changing the value from $piggys to it
-                name = name.Replace("it", variables.GetInt((object)value).ToString());
+                name = name.Replace("it", variables.GetInt(value).ToString());
 
                 string[] operation = name.Split('+');
 
@@ -230,7 +230,7 @@ public class FormatParser {
             else if (minus > -1) {
 
                 // Changing the value from $piggys to it
-                name = name.Replace("it", variables.GetInt((object)value).ToString());
+                name = name.Replace("it", variables.GetInt(value).ToString());
 
                 // Split on the first and any further "-"; only the first two parts are used, so a
                 // leading negative number gives an empty first part and throws.
@@ -577,7 +577,7 @@ public class FormatParser {
         string varName = "$relation_" + parsed[1];
         int amount = System.Convert.ToInt32(parsed[2]);
 
-        int currentVal = variables.GetInt((object)varName);
+        int currentVal = variables.GetInt(varName);
 
         int MAXRELATION = RelationController.instance != null ? RelationController.instance.maxRelation : 15;
 
@@ -609,7 +609,7 @@ public class FormatParser {
 
         // Subtracts the amount from "$planehp_" plus the part name. The result is not clamped and
         // can go below zero.
-        variables["$planehp_" + parsed[1]] = variables.GetInt((object)("$planehp_" + parsed[1])) - System.Convert.ToInt32(parsed[2]);
+        variables["$planehp_" + parsed[1]] = variables.GetInt("$planehp_" + parsed[1]) - System.Convert.ToInt32(parsed[2]);
 
         text = text.Insert(startIndex + 1, "x");
 
@@ -625,7 +625,7 @@ public class FormatParser {
 
         // Adds the amount to "$skill_" plus the name, also without a limit. Tokens are split on
         // single spaces, so extra spaces shift them.
-        variables["$skill_" + parsed[1]] = variables.GetInt((object)("$skill_" + parsed[1])) + System.Convert.ToInt32(parsed[2]);
+        variables["$skill_" + parsed[1]] = variables.GetInt("$skill_" + parsed[1]) + System.Convert.ToInt32(parsed[2]);
 
         text = text.Insert(startIndex + 1, "x");
 

@@ -25,7 +25,7 @@ public class LoadingScreenController : MonoBehaviour {
     }
     // Use this for initialization
     void Start () {
-        canvasGroup = loadingScreen.GetComponent(typeof(CanvasGroup)) as CanvasGroup;
+        canvasGroup = loadingScreen.GetComponent<CanvasGroup>();
         loadingScreen.SetActive (false);
 	}
 

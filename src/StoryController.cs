@@ -206,8 +206,6 @@ public class StoryController : MonoBehaviour {
 				gameController.SaveCheckPoint (story, passage.PID, this.variables, StoryStatus.READING);
 			}
 
-			ViewPassage viewPassage = ((ViewPassage) ViewController.instance.viewPassage);
-
 			#if !STANDALONE
 			TelemetryParameters parameters = new TelemetryParameters ();
 			parameters.Add ("title", story.data.title);

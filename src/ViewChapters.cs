@@ -33,7 +33,7 @@ public class ViewChapters : View
 		{
 			Story story = checkPoint.story;
 
-			GameObject chapterView = GameObject.Instantiate (chapterPrefab) as GameObject;
+			GameObject chapterView = GameObject.Instantiate (chapterPrefab);
 			chapterView.transform.SetParent (chapterContainer.transform, false);
 
 			chapterView.GetComponentInChildren<Text> ().text = "Chapter " + story.data.chapter + " - " + story.data.title;

@@ -217,7 +217,7 @@ public class ViewPassage : View
     void AddImage(string t, string matchValue) {
     	// Picks one of the image frame prefabs at random, so the same passage can look different
     	// each visit; imagePrefabs must not be empty.
-    	GameObject container = Instantiate(imagePrefabs[UnityEngine.Random.Range(0, imagePrefabs.Count)]) as GameObject;
+    	GameObject container = Instantiate(imagePrefabs[UnityEngine.Random.Range(0, imagePrefabs.Count)]);
     	container.transform.SetParent(page1.transform, false);
 
     	PassagePhotoHelper photoHelper = container.GetComponent<PassagePhotoHelper>();
@@ -248,7 +248,7 @@ public class ViewPassage : View
     }
 
     void AddSkill(string t, string matchValue) {
-        GameObject skillContainer = Instantiate(passageSkillPrefab) as GameObject;
+        GameObject skillContainer = Instantiate(passageSkillPrefab);
         skillContainer.transform.SetParent(page1.transform, false);
 
         PassageSkillHelper skillHelper = skillContainer.GetComponent<PassageSkillHelper>();
@@ -278,7 +278,7 @@ public class ViewPassage : View
     }
 
     void AddDamage(string t, string matchValue) {
-        GameObject damageContainer = Instantiate(passageDamagePrefab) as GameObject;
+        GameObject damageContainer = Instantiate(passageDamagePrefab);
         damageContainer.transform.SetParent(page1.transform, false);
 
         PassageDamageHelper damageHelper = damageContainer.GetComponent<PassageDamageHelper>();
@@ -304,7 +304,7 @@ public class ViewPassage : View
     }
 
     void AddRelation(string t, string matchValue) {
-        GameObject relationContainer = Instantiate(passageRelationPrefab) as GameObject;
+        GameObject relationContainer = Instantiate(passageRelationPrefab);
         relationContainer.transform.SetParent(page1.transform, false);
 
         PassageRelationHelper relationHelper = relationContainer.GetComponent<PassageRelationHelper>();
@@ -332,7 +332,7 @@ public class ViewPassage : View
     }
 
     void AddAnimationEffect(string t) {
-        GameObject animationObject = Instantiate(animationPrefab) as GameObject;
+        GameObject animationObject = Instantiate(animationPrefab);
         animationObject.transform.SetParent(page1.transform, false);
         AnimationEffect animationEffect = FormatParser.ParseAnimationEffectFromTag(t);
 
@@ -356,7 +356,7 @@ public class ViewPassage : View
     	if (string.IsNullOrEmpty(t)) {
     		return;
     	}
-    	GameObject textMeshProObject = Instantiate(tmpPrefab) as GameObject;
+    	GameObject textMeshProObject = Instantiate(tmpPrefab);
 		textMeshProObject.transform.SetParent(page1.transform, false);
 		TextMeshProUGUI text = textMeshProObject.GetComponent<TextMeshProUGUI>();
 		text.fontSize = FontController.instance.fontSize;
@@ -376,7 +376,7 @@ public class ViewPassage : View
 
 		switch (te.type) {
 			case "smudge":
-                GameObject imageRevealObject = Instantiate(revealImagePrefab) as GameObject;
+                GameObject imageRevealObject = Instantiate(revealImagePrefab);
 				imageRevealObject.transform.SetParent(page1.transform, false);
                 imageRevealObject.GetComponent<AdjustImageSize>().SetTarget(page1);
 
@@ -423,7 +423,7 @@ public class ViewPassage : View
             return;
         }
 
-        GameObject go = Instantiate(passageSoundPrefab) as GameObject;
+        GameObject go = Instantiate(passageSoundPrefab);
         AudioSource audioSource = go.GetComponent<AudioSource>();
         audioSource.clip = audioClip;
         passageChildren.Add(go);
@@ -431,7 +431,7 @@ public class ViewPassage : View
     }
 
     void AddLinkSelect(PassageLink link) {
-        GameObject goButton = Instantiate(selectPrefab) as GameObject;
+        GameObject goButton = Instantiate(selectPrefab);
         Button button = goButton.GetComponent<Button>();
         Text text = goButton.GetComponentInChildren<Text>();
 
@@ -478,7 +478,7 @@ public class ViewPassage : View
     Button confirmButton;
 
     void AddLinkConfirm() {
-        GameObject goButton = Instantiate(buttonPrefab) as GameObject;
+        GameObject goButton = Instantiate(buttonPrefab);
         Button button = goButton.GetComponent<Button>();
         button.interactable = false;
         goButton.transform.SetParent(page1.transform, false);
@@ -500,11 +500,11 @@ public class ViewPassage : View
     	PassageLink localLink = link;
     	GameObject goButton;
     	if (localLink.Name.ToLower() == "victory") {
-    		goButton = Instantiate(buttonVictoryPrefab) as GameObject;
+    		goButton = Instantiate(buttonVictoryPrefab);
     	} else if (localLink.Name.ToLower() == "gameover") {
-    		goButton = Instantiate(buttonDeathPrefab) as GameObject;
+    		goButton = Instantiate(buttonDeathPrefab);
     	} else {
-    		goButton = Instantiate(buttonPrefab) as GameObject;
+    		goButton = Instantiate(buttonPrefab);
     	}
         Button button = goButton.GetComponent<Button>();        
         goButton.transform.SetParent(page1.transform, false);

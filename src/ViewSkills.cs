@@ -48,7 +48,7 @@ public class ViewSkills : View
 			if (key.Contains ("$skill") && key.Split ('_').Length == 2)
 			{
 				// We found a skill! Let's render it.
-				GameObject skillView = GameObject.Instantiate (skillPrefab) as GameObject;
+				GameObject skillView = GameObject.Instantiate (skillPrefab);
 				skillView.transform.SetParent (skillContainer.transform, false);
 
 				var helper = skillView.GetComponent<SkillBarHelper> ();
