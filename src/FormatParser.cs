@@ -950,9 +950,7 @@ public class FormatParser {
         }
 
         // Needs at least four tokens (tag, gesture, variable, image) or indexing throws.
-        GestureEffect result = new GestureEffect(parsed[1], parsed[2], parsed[3]);
-
-        return result;
+        return new GestureEffect(parsed[1], parsed[2], parsed[3]);
     }
 
 
@@ -968,9 +966,7 @@ public class FormatParser {
         }
 
         // Needs at least three tokens (tag, action, trigger).
-        AnimationEffect result = new AnimationEffect(parsed[1], parsed[2]);
-
-        return result;
+        return new AnimationEffect(parsed[1], parsed[2]);
     }
 
 
@@ -986,9 +982,7 @@ public class FormatParser {
         }
 
         // Needs at least two tokens (tag, trigger).
-        TapEffect result = new TapEffect(parsed[1]);
-
-        return result;
+        return new TapEffect(parsed[1]);
     }
 
     // ^ End of RPText

@@ -229,8 +229,7 @@ public class GameController : MonoBehaviour
     public CheckPoint GetLastCheckPoint() {
         if(ownedStories.ContainsKey(currentStoryName))
         {
-            CheckPoint checkpoint = (CheckPoint) ownedStories[currentStoryName];
-            return checkpoint;
+            return (CheckPoint) ownedStories[currentStoryName];
         }
 
         return null;

@@ -335,14 +335,10 @@ public class Pops : MonoBehaviour {
 			return;
 		}
 
-		string timestamp = data.timestamp;
-		string token = data.token;
-		string userid = data.userid;
-
 		session = new JSONObject();
-		session.SetField("timestamp", timestamp);
-		session.SetField("token", token);
-		session.SetField("userid", userid );
+		session.SetField("timestamp", data.timestamp);
+		session.SetField("token", data.token);
+		session.SetField("userid", data.userid );
 	}
 
 	private void SaveSession(){
@@ -377,9 +373,7 @@ public class Pops : MonoBehaviour {
 	// Gets a string with data required to perform a password based authorization request.
 	private string GetHawkAuthData( string email, string saltedAndHashedPassword ){
         // The email is joined in without escaping, e.g. a " in the address ends the string early.
-        string hawk = "{\"hawk\":{\"email\":\"" + email + "\",\"sha256(password+salt)\":\"" + saltedAndHashedPassword + "\"}}";
-
-        return hawk;
+        return "{\"hawk\":{\"email\":\"" + email + "\",\"sha256(password+salt)\":\"" + saltedAndHashedPassword + "\"}}";
 	}
 
 	// Hashing with sha256
@@ -431,12 +425,7 @@ public class Pops : MonoBehaviour {
 		}
         if (PlayerPrefs.HasKey("userid"))
         {
-
-            string userid;
-
-            userid = PlayerPrefs.GetString("userid");
-
-            return userid;
+            return PlayerPrefs.GetString("userid");
         }
 		return DEFAULT_USER_ID;
 	}

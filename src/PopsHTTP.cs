@@ -72,7 +72,7 @@ public class PopsHTTP {
 
         request.ConnectTimeout = TimeSpan.FromSeconds(2.0);
 
-        request.Send(); ;
+        request.Send();
 	}
 
 	// Request handling
@@ -84,7 +84,7 @@ public class PopsHTTP {
             Debug.Log("We are not connected!");
             if (failCallback != null)
             {
-                JSONObject obj = new JSONObject(); ;
+                JSONObject obj = new JSONObject();
                 obj.SetField("result", "offline");
                 failCallback(obj);
             }

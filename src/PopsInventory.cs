@@ -52,8 +52,7 @@ public class PopsInventory : MonoBehaviour {
                         callback();
                         return;
                     }
-                    List<JSONObject> hmm = list.list;
-                    foreach (JSONObject steam in hmm)
+                    foreach (JSONObject steam in list.list)
                     {
                         // Both the sku and the product id go into one list, so OwnsProduct matches
                         // either.
@@ -70,8 +69,7 @@ public class PopsInventory : MonoBehaviour {
                         callback();
                         return;
                     }
-                    List<JSONObject> hmm = list.list;
-                    foreach (JSONObject p in hmm)
+                    foreach (JSONObject p in list.list)
                     {
                         this.products.Add(p.GetField("sku").str);
                         this.products.Add(p.GetField("product_id").str);

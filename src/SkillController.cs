@@ -34,9 +34,7 @@ public class SkillController : MonoBehaviour
     public int GetSkill(String skillVariable)
     {
         Hashtable variables = StoryController.instance.GetCurrentVariables();
-        int skill = variables.GetInt(skillVariable) - GetTempSkill(skillVariable);
-
-        return skill;
+        return variables.GetInt(skillVariable) - GetTempSkill(skillVariable);
     }
 
     public int GetTempSkill(String skillVariable)

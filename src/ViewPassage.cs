@@ -243,7 +243,6 @@ public class ViewPassage : View
             image.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
     	}
 
-    	Color c = image.color;
         passageChildren.Add(container);
     }
 
@@ -265,8 +264,6 @@ public class ViewPassage : View
         ResourceController resourceController = ResourceController.instance;
         Sprite sprite = resourceController.LoadSprite(fileName);
         skillHelper.icon.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
-
-        Color c = skillHelper.icon.color;
 
         Button skillButton = skillContainer.GetComponent<Button>();
 
@@ -320,8 +317,6 @@ public class ViewPassage : View
         Sprite sprite = resourceController.LoadSprite(fileName);
         relationHelper.portrait.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
 
-        Color c = relationHelper.portrait.color;
-
         Button relationButton = relationContainer.GetComponent<Button>();
 
         relationButton.onClick.AddListener(() => {
@@ -338,9 +333,6 @@ public class ViewPassage : View
 
         Animator animator = animationObject.GetComponent<Animator>();
         animator.SetTrigger(animationEffect.trigger);
-
-        Image image = animationObject.GetComponent<Image>();
-        Color c = image.color;
 
         // Sizes the animation image to fit page1.
         animationObject.GetComponent<AdjustImageSize>().SetTarget(page1);
@@ -382,10 +374,8 @@ public class ViewPassage : View
 
                 passageChildren.Add(imageRevealObject);
 
-                Transform smudgeTransform = imageRevealObject.transform.FindChild("Smudge");
-                Transform textTransform = imageRevealObject.transform.FindChild("Text");
-                GameObject smudge = smudgeTransform.gameObject;
-                GameObject text = textTransform.gameObject;
+                GameObject smudge = imageRevealObject.transform.FindChild("Smudge").gameObject;
+                GameObject text = imageRevealObject.transform.FindChild("Text").gameObject;
 
                 Button smudgeButton = imageRevealObject.GetComponent<Button>();
                 // First tap shows the hidden smudge and text, makes the cover image transparent,
@@ -399,8 +389,7 @@ public class ViewPassage : View
                     c.a = 0f;
                     i.color = c;
 
-                    RemoveInkSmudge rem = smudge.GetComponent<RemoveInkSmudge>();
-                    rem.RemoveSmudge();
+                    smudge.GetComponent<RemoveInkSmudge>().RemoveSmudge();
 
                     Button button = imageRevealObject.GetComponent<Button>();
                     button.onClick.RemoveAllListeners();
@@ -497,11 +486,10 @@ public class ViewPassage : View
 
     void AddLinkButton(PassageLink link) {
     	// Link names "victory" and "gameover", any case, get their own button prefabs.
-    	PassageLink localLink = link;
     	GameObject goButton;
-    	if (localLink.Name.ToLower() == "victory") {
+    	if (link.Name.ToLower() == "victory") {
     		goButton = Instantiate(buttonVictoryPrefab);
-    	} else if (localLink.Name.ToLower() == "gameover") {
+    	} else if (link.Name.ToLower() == "gameover") {
     		goButton = Instantiate(buttonDeathPrefab);
     	} else {
     		goButton = Instantiate(buttonPrefab);
@@ -513,7 +501,7 @@ public class ViewPassage : View
         text.text = link.Text;
 
         button.onClick.AddListener(() => {
-            storyController.OnClickPassage(localLink.Name);
+            storyController.OnClickPassage(link.Name);
         });
 
         passageChildren.Add(goButton);

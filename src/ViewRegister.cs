@@ -344,8 +344,7 @@ public class ViewRegister : View
 
     bool ValidateEmail(string email)
     {
-        var regex = Regex.Match(email, @"^.+@.+\..+$");
-        return regex.Success;
+        return Regex.Match(email, @"^.+@.+\..+$").Success;
     }
 
     bool ValidatePassword(string password)
@@ -372,7 +371,7 @@ public class ViewRegister : View
 
     bool ValidateYear(string year)
     {
-        int result = 2220;
+        int result;
         bool isNumerical = int.TryParse(year, out result);
         int now = DateTime.Now.Year;
 
@@ -388,7 +387,7 @@ public class ViewRegister : View
 
     bool ValidateDay(string day)
     {
-        int dateResult = 12;
+        int dateResult;
         bool isDateNumerical = int.TryParse(day, out dateResult);
         return isDateNumerical && (dateResult > 0 && dateResult < 32);
     }

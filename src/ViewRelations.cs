@@ -62,20 +62,16 @@ public class ViewRelations : View
 
 				var helper = relationView.GetComponent<SkillBarHelper>();
 
-				var fullName = helper.full_name;
-				fullName.text = currentVariables.GetString(key + "_name", "No name");
+				helper.full_name.text = currentVariables.GetString(key + "_name", "No name");
 
-				var shortDescription = helper.short_description;
-                shortDescription.text = currentVariables.GetString(key + "_short_description", "No short description");
+                helper.short_description.text = currentVariables.GetString(key + "_short_description", "No short description");
 
-				var description = helper.description;
-				description.text = currentVariables.GetString(key + "_description", "No description");
+				helper.description.text = currentVariables.GetString(key + "_description", "No description");
 
-				var image = helper.image;
                 // Icon resource name is the key without "$" plus "_icon", for example
                 // "relation_name_icon".
                 var iconSprite = ResourceController.instance.LoadSprite(key.Replace("$", string.Empty) + "_icon");
-                image.sprite = Sprite.Create(iconSprite.texture, iconSprite.rect, iconSprite.pivot);
+                helper.image.sprite = Sprite.Create(iconSprite.texture, iconSprite.rect, iconSprite.pivot);
 
                 var relation = RelationController.instance.GetRelation(key);
 				// unsightedAmount is the part of the current value that is not sighted. If it is
@@ -86,8 +82,7 @@ public class ViewRelations : View
 
 				if(unsightedAmount < relation)
 				{
-					var defaultFill = helper.barFill;
-					defaultFill.fillAmount = (float)unsightedAmount / (float)RelationController.instance.maxRelation;
+					helper.barFill.fillAmount = (float)unsightedAmount / (float)RelationController.instance.maxRelation;
 
 					var sightedFill = helper.sightedFill;
 					sightedFill.fillAmount = (float)relation / (float)RelationController.instance.maxRelation;
@@ -95,8 +90,7 @@ public class ViewRelations : View
 				}
 				else 
 				{
-					var defaultFill = helper.barFill;
-					defaultFill.fillAmount = (float)relation / (float)RelationController.instance.maxRelation;
+					helper.barFill.fillAmount = (float)relation / (float)RelationController.instance.maxRelation;
 
 					var sightedFill = helper.sightedFill;
 					sightedFill.fillAmount = (float)unsightedAmount / (float)RelationController.instance.maxRelation;

@@ -56,19 +56,16 @@ public class ViewSkills : View
                 var skill = SkillController.instance.GetSkill(key);
                 var unsightedSkill = skill - SkillController.instance.GetSightedSkill(key);
 
-                var fullName = helper.full_name;
 				// The numeric skill value is prefixed to the name, for example "5 - Name".
-				fullName.text = skill + " - " + currentVariables.GetString(key + "_name", "No name");
+				helper.full_name.text = skill + " - " + currentVariables.GetString(key + "_name", "No name");
 
-                var description = helper.description;
-				description.text = currentVariables.GetString (key + "_description", "No description");
+				helper.description.text = currentVariables.GetString (key + "_description", "No description");
 
                 // Same split as relations: a sighted gain draws a positive fill above the old
                 // value, while a drop shows the old, larger value in the negative color.
                 if (unsightedSkill < skill)
 				{
-					var defaultFill = helper.barFill;
-					defaultFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
+					helper.barFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
 
 					var sightedFill = helper.sightedFill;
 					sightedFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
@@ -76,8 +73,7 @@ public class ViewSkills : View
 				}
 				else 
 				{
-					var defaultFill = helper.barFill;
-					defaultFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
+					helper.barFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
 
 					var sightedFill = helper.sightedFill;
                     sightedFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
@@ -85,9 +81,8 @@ public class ViewSkills : View
 				}
 
 
-                var image = helper.image;
 				var iconSprite = ResourceController.instance.LoadSprite(key.Replace("$", string.Empty) + "_icon");
-				image.sprite = Sprite.Create(iconSprite.texture, iconSprite.rect, iconSprite.pivot);
+				helper.image.sprite = Sprite.Create(iconSprite.texture, iconSprite.rect, iconSprite.pivot);
 
 				children.Add (skillView);
 			}
