@@ -283,7 +283,7 @@ public class GameController : MonoBehaviour
      *  Get Savegame path by version
      */
     private String GetSavePathForDefaultUser() {
-        return savedDataPath + "_1234_" + savedVersion + savedSuffix;
+        return savedDataPath + "_" + Pops.DEFAULT_USER_ID + "_" + savedVersion + savedSuffix;
     }
 
     public void OpenSupportUrl() {
