@@ -143,8 +143,8 @@ public class ViewPassage : View
 
     /// <summary>
     /// Parses the passage and adds one child per content piece in order, then the choices. With
-    /// text left from an earlier parse, parsing continues from textResult.endIndex instead of the passage
-    /// start.
+    /// text left from an earlier parse, parsing continues from textResult.endIndex instead of the
+    /// passage start.
     /// </summary>
     void PlayPassage() {
         if (textResult.text != null) {
