@@ -67,7 +67,7 @@ public class PassageLink
     /// </summary>
     public PassageLink(string link)
     {
-        Match arrowMatch = Regex.Match(link, "->|\\|");
+        Match arrowMatch = Regex.Match(link, "->|-&gt;|\\|");
         if (arrowMatch.Success)
         {
             int indexStart = arrowMatch.Index + arrowMatch.Value.Length;
@@ -96,9 +96,9 @@ public class PassageLink
         if(requirementMatch.Success)
         {
             int indexStart = requirementMatch.Index + 1;
-            // The requirement is everything after the colon, with & turned into $, and stays part
-            // of the name.
-            requirement = name.Substring(indexStart, name.Length - indexStart).Replace("&", "$").Trim();
+            // The requirement is everything after the colon, decoded, with & turned into $, and
+            // stays part of the name.
+            requirement = name.Substring(indexStart, name.Length - indexStart).XmlDecode().Replace("&", "$").Trim();
         }
     }
 

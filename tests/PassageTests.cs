@@ -69,8 +69,8 @@ public class PassageTests
 	public void LinksGiveOneButtonOrChoicesWithConfirm()
 	{
 		using (var game = Game("Start", "(set: $skill_flying to 4)\n[[Take off->Sky]]",
-			"Sky", "Where?\n[[End]]\n[[Loop|Loop: &skill_flying > 3]]\n[[Wave|Wave: &skill_flying > 8]]\n[[Dive (risky)|End]]",
-			"Loop: &skill_flying > 3", "Looped.\n[[Go|End]]", "Wave: &skill_flying > 8", "Waved.\n[[Go|End]]").Start())
+			"Sky", "Where?\n[[End]]\n[[Loop|Loop: &skill_flying > 3]]\n[[Wave|Wave: &skill_flying > 8]]\n[[Dive (risky)|End]]\n[[Roll-&gt;Roll: &amp;skill_flying &gt; 3]]",
+			"Loop: &skill_flying > 3", "Looped.\n[[Go|End]]", "Roll: &amp;skill_flying &gt; 3", "Rolled.\n[[Go|End]]", "Wave: &skill_flying > 8", "Waved.\n[[Go|End]]").Start())
 		{
 			Begin(game);
 			Assert.DoesNotContain("Confirm", game.Screen());
@@ -78,6 +78,7 @@ public class PassageTests
 			Assert.Contains("] End\n", screen);
 			Assert.Contains("] Loop\n", screen);
 			Assert.Contains("] Wave (disabled)", screen);
+			Assert.Contains("] Roll\n", screen);
 			Assert.Matches(@"\] Dive\s+RISKY\n", screen);
 			Assert.Contains("] Confirm (disabled)", screen);
 			Assert.Contains("] Confirm\n", game.Click("Loop"));
