@@ -453,9 +453,9 @@ public class FormatParser {
                 return bool.Parse(var);
             }
             // Or is it a string so it has ""?
-            else if (var.Contains("\"")) {
+            else if (Regex.IsMatch(var, "\"|&quot;")) {
 
-                return var.Replace("\"", string.Empty);
+                return Regex.Replace(var, "\"|&quot;", string.Empty);
             }
         }
 
