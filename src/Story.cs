@@ -225,6 +225,9 @@ public class Story
         int totalNr = 0;
         foreach (Passage p in Passages)
         {
+            // The metadata passage has no links, but it is no ending.
+            if (p.Name.ToLower() == "storydata")
+                continue;
             var result = FormatParser.ParsePassageLinks(p.Text);
             foreach (PassageLink link in result.links)
             {

@@ -86,7 +86,7 @@ public class ChapterTests
 			var end = Choose(game, "Lose");
 			Assert.Contains("Game Over", end);
 			Assert.Contains("Chapter 1 - One title", end);
-			Assert.Contains("This chapter has 1 victory and 2 game over endings.", end);
+			Assert.Contains("This chapter has 1 victory and 1 game over endings.", end);
 			game.Click("Menu");
 			game.Click("Continue");
 			Assert.Contains("Victory!", Choose(game, "Win"));
