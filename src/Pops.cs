@@ -291,8 +291,8 @@ public class Pops : MonoBehaviour {
         // Event Data
         JSONObject eventInfo = JSONObject.arr;
         JSONObject eventStruct = new JSONObject();
-        // UTC time with a literal Z suffix.
-        eventStruct.AddField("timestamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+        // UTC time with a literal Z suffix, written without the device's culture.
+        eventStruct.AddField("timestamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture));
         eventStruct.AddField("event", eventName);
         eventStruct.AddField("key_values", eventArguments);
         
