@@ -93,6 +93,7 @@ public class FormatParser {
                         endIndex = matchIndex + 1
                     };
                 }
+                text = text.Insert(matchIndex + 1, @"x");
                 break;
 
             // In case of tap [tap left/right/up/down]
@@ -106,6 +107,7 @@ public class FormatParser {
                         endIndex = matchIndex + 1
                     };
                 }
+                text = text.Insert(matchIndex + 1, @"x");
                 break;
 
 
@@ -137,7 +139,7 @@ public class FormatParser {
 
         // Every identical occurrence of this macro text is replaced at once, not only the one at
         // startIndex.
-        return text.Replace(substitute, variables.GetValue(varName).ToString());
+        return text.Replace(substitute, Convert.ToString(GetVariableValue(varName, variables)));
     }
 
     public static string ParseSet(string text, int startIndex, Hashtable variables) {
@@ -227,13 +229,14 @@ public class FormatParser {
 
                 return new KeyValuePair<string, object>(value, result);
             }
-            else if (minus > -1) {
+            else if (minus > 0) {
 
                 // Changing the value from $piggys to it
                 name = name.Replace("it", variables.GetInt(value).ToString());
 
                 // Split on the first and any further "-"; only the first two parts are used, so a
-                // leading negative number gives an empty first part and throws.
+                // negative "it" gives an empty first part and throws. A plain negative number such
+                // as "-1" starts with "-" and is read as an int below.
                 string[] operation = name.Split('-');
 
                 int result = Convert.ToInt32(operation[0]) - Convert.ToInt32(operation[1]);

@@ -24,11 +24,11 @@ public class PassageTests
 	[Fact]
 	public void MacrosAndStyleTagsBecomeTheShownText()
 	{
-		using (var game = Game("Start", "(set: $n to \"Anna\")(set: $hp to 3)(set: $hp to it - 1)(if: $hp is 3)[Three](else-if: $hp > 1)[Two](else:)[None] (if: $n is \"Anna\")[Hi]"
-			+ " (print: $n) ''bold'' //it// (#990100)[red] (size:120%)[big]\n[[Go|End]]").Start())
+		using (var game = Game("Start", "(set: $n to \"Anna\")(set: $hp to 3)(set: $hp to it - 1)[tap left](set: $m to -1)(if: $hp is 3)[Three](else-if: $hp > 1)[Two](else:)[None] (if: $n is \"Anna\")[Hi]"
+			+ " (print: $n) ''bold'' //it// (#990100)[red] (size:120%)[big] (print: $m) (print: $none)\n[[Go|End]]").Start())
 		{
 			Begin(game);
-			Assert.Contains("Two Hi Anna <b>bold</b> <i>it</i> <#990100>red</color> <size=120%>big</size>\n", game.Screen());
+			Assert.Contains("Two Hi Anna <b>bold</b> <i>it</i> <#990100>red</color> <size=120%>big</size> -1 0\n", game.Screen());
 		}
 	}
 
