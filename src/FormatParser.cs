@@ -642,7 +642,7 @@ public class FormatParser {
         // flavour must come after them.
         matchValue = Regex.Replace(text.Replace(matchValue, string.Empty), @"\]|\[", string.Empty).Trim();
         string flavour = Regex.Match(matchValue, @"(""|&quot;){1}.*(""|&quot;){1}").Value;
-        string regexFlavour = Regex.Replace(flavour, @"""|&quot;", string.Empty);
+        string regexFlavour = Regex.Replace(flavour, @"""|&quot;", string.Empty).XmlDecode();
         string[] split = matchValue.Split(' ');
 
         return new RelationVariable(split[0], Convert.ToInt32(split[1]), regexFlavour);
@@ -764,13 +764,13 @@ public class FormatParser {
 
     // Styles and markup
     public static string ReplaceStyleTags(string text) {
-        // Bold runs before the "&#39;" replacement below, so "&#39;&#39;" is still recognised as a
+        // Bold runs before the entities are decoded below, so "&#39;&#39;" is still recognised as a
         // bold marker.
         text = ReplaceItalicTags(text);
         text = ReplaceBoldTags(text);
         text = ReplaceSupTags(text);
 
-        text = Regex.Replace(text, @"&#39;", "'");
+        text = text.XmlDecode();
 
         return text;
     }

@@ -91,6 +91,8 @@ public class PassageLink
         }
 
         name = name.Trim();
+        // The shown text is decoded; the name stays as written, as the passage names are.
+        text = text.XmlDecode();
         // A colon followed by optional spaces and & (or &amp;) marks a requirement.
         Match requirementMatch = Regex.Match(name, ":[\\s]*(&|&amp;)");
         if(requirementMatch.Success)

@@ -25,10 +25,10 @@ public class PassageTests
 	public void MacrosAndStyleTagsBecomeTheShownText()
 	{
 		using (var game = Game("Start", "(set: $n to \"Anna\")(set: $hp to 3)(set: $hp to it - 1)[tap left](set: $m to -1)(if: $hp is 3)[Three](else-if: $hp > 1)[Two](else:)[None] (if: $n is \"Anna\")[Hi]"
-			+ " (print: $n) ''bold'' //it// (#990100)[red] (size:120%)[big] (print: $m) (print: $none)\n[[Go|End]]").Start())
+			+ " (print: $n) ''bold'' //it// (#990100)[red] (size:120%)[big] (print: $m) (print: $none) \"Go & see\"\n[[Go|End]]").Start())
 		{
 			Begin(game);
-			Assert.Contains("Two Hi Anna <b>bold</b> <i>it</i> <#990100>red</color> <size=120%>big</size> -1 0\n", game.Screen());
+			Assert.Contains("Two Hi Anna <b>bold</b> <i>it</i> <#990100>red</color> <size=120%>big</size> -1 0 \"Go & see\"\n", game.Screen());
 		}
 	}
 
@@ -56,11 +56,11 @@ public class PassageTests
 	public void SkillDamageAndRelationNoticesAreShown()
 	{
 		using (var game = Game("Start", "(set: $skill_flying to 3)(set: $skill_flying_name to \"Flying\")(set: $planehp_engine to 5)(set: $relation_anna to 5)\n"
-			+ "[skill flying 1]\n[skill flying -2]\n[damage engine 1]\n[relation anna 1 \"Good luck\"]\n[[Go|End]]").Start())
+			+ "[skill flying 1]\n[skill flying -2]\n[damage engine 1]\n[relation anna 1 \"Don't crash\"]\n[[Go|End]]").Start())
 		{
 			Begin(game);
 			var screen = game.Screen();
-			foreach (var notice in new[] { "] +1 Flying\n", "] -2 Flying\n", "] Engine -1\n", "] “Good luck”\n" })
+			foreach (var notice in new[] { "] +1 Flying\n", "] -2 Flying\n", "] Engine -1\n", "] “Don't crash”\n" })
 				Assert.Contains(notice, screen);
 		}
 	}
@@ -69,7 +69,7 @@ public class PassageTests
 	public void LinksGiveOneButtonOrChoicesWithConfirm()
 	{
 		using (var game = Game("Start", "(set: $skill_flying to 4)\n[[Take off->Sky]]",
-			"Sky", "Where?\n[[End]]\n[[Loop|Loop: &skill_flying > 3]]\n[[Wave|Wave: &skill_flying > 8]]\n[[Dive (risky)|End]]\n[[Roll-&gt;Roll: &amp;skill_flying &gt; 3]]",
+			"Sky", "Where?\n[[End]]\n[[Loop|Loop: &skill_flying > 3]]\n[[Wave|Wave: &skill_flying > 8]]\n[[Dive (risky)|End]]\n[[Don't roll-&gt;Roll: &amp;skill_flying &gt; 3]]",
 			"Loop: &skill_flying > 3", "Looped.\n[[Go|End]]", "Roll: &amp;skill_flying &gt; 3", "Rolled.\n[[Go|End]]", "Wave: &skill_flying > 8", "Waved.\n[[Go|End]]").Start())
 		{
 			Begin(game);
@@ -78,7 +78,7 @@ public class PassageTests
 			Assert.Contains("] End\n", screen);
 			Assert.Contains("] Loop\n", screen);
 			Assert.Contains("] Wave (disabled)", screen);
-			Assert.Contains("] Roll\n", screen);
+			Assert.Contains("] Don't roll\n", screen);
 			Assert.Matches(@"\] Dive\s+RISKY\n", screen);
 			Assert.Contains("] Confirm (disabled)", screen);
 			Assert.Contains("] Confirm\n", game.Click("Loop"));
