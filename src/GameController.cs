@@ -89,6 +89,9 @@ public class GameController : MonoBehaviour
 
     private void LoadCheckPoints()
     {
+        // Nothing of the account that was logged in before is kept.
+        currentStoryName = String.Empty;
+        ownedStories = new Hashtable();
         String savePath = GetSavePath();
 
         // If loggedin and savePath doesn't exist, check user 1234

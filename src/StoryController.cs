@@ -51,6 +51,7 @@ public class StoryController : MonoBehaviour {
 			this.variables = currentCheckPoint.variables;
 			viewMenuStart.ShowContinue (true);
 		} else {
+			this.story = null;
 			viewMenuStart.ShowContinue (false);
 		}
 	}

@@ -50,6 +50,24 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void LogInAsAnotherAccountShowsOnlyItsOwnProgress()
+	{
+		using (var game = new TestGame(Twine.Story("Chapter 1", 1, "Start", "Start", "Dawn.\n[[Walk|Hangar]]", "Hangar #checkpoint", "Anna waves.\n[[Land|victory]]")).Start())
+		{
+			game.Register("ann@example.com", "secret1");
+			game.Register("bob@example.com", "secret2");
+			game.LogIn("ann@example.com", "secret1");
+			game.Click("Chapters");
+			game.Click("Chapter 1");
+			game.Click("Walk");
+			game.Click("Menu");
+			Assert.DoesNotContain("] Continue", game.LogIn("bob@example.com", "secret2"));
+			game.Click("Chapters");
+			Assert.Contains("Dawn.", game.Click("Chapter 1"));
+		}
+	}
+
+	[Fact]
 	public void ResetPasswordSendsMailOnlyForAKnownEmail()
 	{
 		using (var game = new TestGame().Start())
