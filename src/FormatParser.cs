@@ -26,7 +26,7 @@ public class FormatParser {
         }
 
         // Find from the rest of the text the next macro
-        Match match = System.Text.RegularExpressions.Regex.Match(text, @"\(if:|\(set:|\(print:|\(inline:|\(#|\(color:|\(text-color:|\(size:|\(text-size:|\[gesture|\[tap|\[skill|\[relation|\[damage");
+        Match match = Regex.Match(text, @"\(if:|\(set:|\(print:|\(inline:|\(#|\(color:|\(text-color:|\(size:|\(text-size:|\[gesture|\[tap|\[skill|\[relation|\[damage");
         int matchIndex = match.Index;
 
         // Each case returns text that may be shorter or longer than before, so matchIndex is only
@@ -176,7 +176,7 @@ public class FormatParser {
     public static KeyValuePair<string, object> ParseSetVar(string var, Hashtable variables) {
 
         // Check if the variable assignation is a boolean
-        Match match = System.Text.RegularExpressions.Regex.Match(var, " to |=");
+        Match match = Regex.Match(var, " to |=");
 
         if (match.Success) {
             // "set: false to $finished_syllabus"
@@ -192,7 +192,7 @@ public class FormatParser {
             int minus = name.IndexOf(@"-");
             int random = name.IndexOf(@"(random:");
             int varAssignation = name.IndexOf(@"$");
-            Match stringTest = System.Text.RegularExpressions.Regex.Match(name, "\"|&quot;");
+            Match stringTest = Regex.Match(name, "\"|&quot;");
 
             bool isString = stringTest.Success;
 
@@ -377,7 +377,7 @@ public class FormatParser {
         // Sample condition       (if: $current_chip > 80)
         // Sample condition       (if: $finished_phrase)
 
-        Match match = System.Text.RegularExpressions.Regex.Match(conditional, " is |>|<|&gt;|&lt;|!");
+        Match match = Regex.Match(conditional, " is |>|<|&gt;|&lt;|!");
         string var = string.Empty;
         string varValue = string.Empty;
 
@@ -517,7 +517,7 @@ public class FormatParser {
     public static List<string> SplitPassageText(string text) {
 
         // Normally we will have a description with images, so we need to separate it to introduce the images on the prefab
-        MatchCollection images = System.Text.RegularExpressions.Regex.Matches(text, @"\[");
+        MatchCollection images = Regex.Matches(text, @"\[");
         List<string> textAndImages = new List<string>();
         int lastIndex = 0;
 
@@ -578,7 +578,7 @@ public class FormatParser {
         string[] parsed = tag.Split(' ');
 
         string varName = "$relation_" + parsed[1];
-        int amount = System.Convert.ToInt32(parsed[2]);
+        int amount = Convert.ToInt32(parsed[2]);
 
         int currentVal = variables.GetInt(varName);
 
@@ -612,7 +612,7 @@ public class FormatParser {
 
         // Subtracts the amount from "$planehp_" plus the part name. The result is not clamped and
         // can go below zero.
-        variables["$planehp_" + parsed[1]] = variables.GetInt("$planehp_" + parsed[1]) - System.Convert.ToInt32(parsed[2]);
+        variables["$planehp_" + parsed[1]] = variables.GetInt("$planehp_" + parsed[1]) - Convert.ToInt32(parsed[2]);
 
         text = text.Insert(startIndex + 1, "x");
 
@@ -628,7 +628,7 @@ public class FormatParser {
 
         // Adds the amount to "$skill_" plus the name, also without a limit. Tokens are split on
         // single spaces, so extra spaces shift them.
-        variables["$skill_" + parsed[1]] = variables.GetInt("$skill_" + parsed[1]) + System.Convert.ToInt32(parsed[2]);
+        variables["$skill_" + parsed[1]] = variables.GetInt("$skill_" + parsed[1]) + Convert.ToInt32(parsed[2]);
 
         text = text.Insert(startIndex + 1, "x");
 
@@ -742,7 +742,7 @@ public class FormatParser {
     public static int FindTagEndIndex(string text, int index) {
 
         string substring = text.Substring(index, text.Length - index);
-        MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(substring, @"\[|\]");
+        MatchCollection matches = Regex.Matches(substring, @"\[|\]");
         int tagEnd = text.IndexOf("]", index);
         int bracketDepth = 0;
 
@@ -782,7 +782,7 @@ public class FormatParser {
         string patt = @"''|&#39;&#39;"; // Apostophe with a hexa code
         // Match indices refer to the unchanged original string, so startIndexOffset adds up the
         // growth from each replacement. For example, "''" becomes "<b>", a change of +1.
-        Match openingOrClosing = System.Text.RegularExpressions.Regex.Match(text, patt);
+        Match openingOrClosing = Regex.Match(text, patt);
         int count = 1;
         int startIndexOffset = 0;
 
@@ -811,7 +811,7 @@ public class FormatParser {
 
     public static string ReplaceItalicTags(string text) {
         string patt = @"//";
-        Match openingOrClosing = System.Text.RegularExpressions.Regex.Match(text, patt);
+        Match openingOrClosing = Regex.Match(text, patt);
         int count = 1;
         int startIndexOffset = 0;
 
@@ -842,7 +842,7 @@ public class FormatParser {
     public static string ReplaceSupTags(string text) {
 
         string patt = @"\^\^";
-        Match carets = System.Text.RegularExpressions.Regex.Match(text, patt);
+        Match carets = Regex.Match(text, patt);
         int count = 1;
         int startIndexOffset = 0;
 
@@ -879,7 +879,7 @@ public class FormatParser {
 
         // A quoted phrase of word characters, spaces and "/" is kept as one token. parsed[0] is
         // the tag word itself.
-        MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(matchValue, @"\w+|(""|&quot;)[\/\w\s]*(""|&quot;)");
+        MatchCollection matches = Regex.Matches(matchValue, @"\w+|(""|&quot;)[\/\w\s]*(""|&quot;)");
         string[] parsed = new string[matches.Count];
         int index = 0;
 

@@ -324,7 +324,7 @@ class GameData
     public Hashtable ownedStories;
 }
 
-[System.Serializable]
+[Serializable]
 public class CheckPoint
 {
     public StoryType type;

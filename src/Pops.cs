@@ -94,9 +94,9 @@ public class Pops : MonoBehaviour {
         routes.Add(Route.REGISTER, "https://api.storyhub.example/" + SandboxPath() + "accounts/");
         routes.Add(Route.AUTH, "https://api.storyhub.example/" + SandboxPath() + "accounts/auth");
         routes.Add(Route.GET_INVENTORY, "https://api.storyhub.example/" + SandboxPath() + "inventory");
-        routes.Add(Route.GET_OFFERS, "https://api.storyhub.example/bertil/offers/" + Pops.gameId + "_stage");
+        routes.Add(Route.GET_OFFERS, "https://api.storyhub.example/bertil/offers/" + gameId + "_stage");
         routes.Add(Route.ORDER_GRATIS_OFFER, "https://api.storyhub.example/bertil/gratis");
-        routes.Add(Route.NEWS_FEED, "https://services.storyhub.example/head/feeds/" + Pops.gameId + "/feed.json");
+        routes.Add(Route.NEWS_FEED, "https://services.storyhub.example/head/feeds/" + gameId + "/feed.json");
         routes.Add(Route.EPUB_FILE, "https://files.storyhub.example/epub/");
 		routes.Add( Route.TELEMETRY, "https://telemetry.storyhub.example/v2/" + gameId );
 		routes.Add( Route.RESET_PASSWORD, "https://api.storyhub.example/accounts/password-reset" );
@@ -348,7 +348,7 @@ public class Pops : MonoBehaviour {
 		// Login calls this with whatever "session" field the response holds, so a success response
 		// without one throws here.
 		if(session == null){
-			throw new System.Exception( "Can't save null session.");
+			throw new Exception( "Can't save null session.");
 		}
 
 		session.GetField( out data.userid, "userid", "" );
