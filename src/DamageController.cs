@@ -8,11 +8,11 @@ public class DamageController : MonoBehaviour
     public static DamageController instance;
 
     public const string dmgPrefix = "$planehp";
-    public const string dmgPrefixLeftWing = "leftwing";
-    public const string dmgPrefixRightWing = "rightwing";
-    public const string dmgPrefixEngine = "engine";
-    public const string dmgPrefixTail = "tail";
-    public const string dmgPrefixCockpit = "cockpit";
+    public const string dmgPartLeftWing = "leftwing";
+    public const string dmgPartRightWing = "rightwing";
+    public const string dmgPartEngine = "engine";
+    public const string dmgPartTail = "tail";
+    public const string dmgPartCockpit = "cockpit";
     public int maxHp = 5;
     static Dictionary<string, int> et;
 
@@ -56,17 +56,17 @@ public class DamageController : MonoBehaviour
     {
         switch (damageVariable)
         {
-            case dmgPrefixLeftWing:
+            case dmgPartLeftWing:
                 return "Left Wing";
-            case dmgPrefixRightWing:
+            case dmgPartRightWing:
                 return "Right Wing";
-            case dmgPrefixEngine:
+            case dmgPartEngine:
                 return "Engine";
-            case dmgPrefixCockpit:
+            case dmgPartCockpit:
                 return "Cockpit";
             // Any unrecognised key, including null, is reported as the tail.
             default:
-            case dmgPrefixTail:
+            case dmgPartTail:
                 return "Tail";
         }
     }

@@ -582,10 +582,10 @@ public class FormatParser {
 
         int currentVal = variables.GetInt(varName);
 
-        int MAXRELATION = RelationController.instance != null ? RelationController.instance.maxRelation : 15;
+        int maxRelation = RelationController.instance != null ? RelationController.instance.maxRelation : 15;
 
-        if (currentVal + amount > MAXRELATION) {
-            variables[varName] = MAXRELATION;
+        if (currentVal + amount > maxRelation) {
+            variables[varName] = maxRelation;
         }
         else if (currentVal + amount < 0)
         {

@@ -32,13 +32,13 @@ public class PopsInventory : MonoBehaviour {
             Debug.Log("Products Success!");
             Debug.Log(response);
             // A reply without a "products" field counts as no products.
-            List<JSONObject> products = response.GetField("products")?.list;
-            if (products == null || products.Count == 0)
+            List<JSONObject> responseProducts = response.GetField("products")?.list;
+            if (responseProducts == null || responseProducts.Count == 0)
             {
                 callback();
                 return;
             } 
-            foreach (JSONObject product in products)
+            foreach (JSONObject product in responseProducts)
             {
                 // Each entry is read as either a "steam" or a "paradox" list; when both are
                 // present only "steam" is used.
