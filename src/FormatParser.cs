@@ -145,9 +145,7 @@ public class FormatParser {
     public static string ParseSet(string text, int startIndex, Hashtable variables) {
 
         int firstI = startIndex;
-        int endI = -1;
-
-        endI = text.IndexOf(@")", firstI);
+        int endI = text.IndexOf(@")", firstI);
         int randomI = text.IndexOf(@"(random:", firstI);
 
         // With "(set: $x to (random: 1,6))" the first ")" closes the random call. The end is moved
@@ -278,7 +276,6 @@ public class FormatParser {
     public static string ParseConditional(string text, int startIndex, Hashtable variables) {
 
         int beginning = startIndex; // index of (if
-        int startOfFirstResult = beginning;
 
         if (beginning == -1) {
             // In case something fails.
@@ -294,11 +291,11 @@ public class FormatParser {
         int conditionalEnd = FindConditionalEnd(text, beginning + 1) + 1;
 
         // Removes all the conditionals and just adds the final evaluation
-        text = text.Remove(startOfFirstResult, conditionalEnd - startOfFirstResult);
+        text = text.Remove(beginning, conditionalEnd - beginning);
 
         // The chosen branch is inserted where "(if:" started. Macros inside it are found by the
         // next scan of ParsePassageText.
-        return text.Insert(startOfFirstResult, finalResult);
+        return text.Insert(beginning, finalResult);
     }
 
     public static string EvaluateConditionals(string text, int startIndex, Hashtable variables) {

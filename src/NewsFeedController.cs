@@ -55,10 +55,9 @@ public class NewsFeedController : MonoBehaviour {
     {
         if (entries != null)
         {
-            var url = currentUrlField;
-            if (url == null || String.IsNullOrEmpty(url.str)) return;
+            if (currentUrlField == null || String.IsNullOrEmpty(currentUrlField.str)) return;
 
-            Application.OpenURL(url.str);
+            Application.OpenURL(currentUrlField.str);
         }
     }
 

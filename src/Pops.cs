@@ -115,10 +115,9 @@ public class Pops : MonoBehaviour {
 		string shaPassword = Sha256_hash( password + salt );
 
 		string address = routes[ Route.LOGIN ];
-        string postData = GetHawkAuthData(email, shaPassword);
 
 		Dictionary<string,string> headers = new Dictionary<string, string>();
-		headers.Add( "Authorization", postData );
+		headers.Add( "Authorization", GetHawkAuthData(email, shaPassword) );
         
 		// On success the session is saved before the caller's callback runs, so the callback
 		// already sees a logged-in state and a file on disk.
@@ -151,10 +150,8 @@ public class Pops : MonoBehaviour {
 			
 		// First try to auth with existing in-memory data.
 		if( session != null ){
-			string postData = GetSessionAuthData();
-
 			Dictionary<string,string> headers = new Dictionary<string, string>();
-			headers.Add( "Authorization", postData );
+			headers.Add( "Authorization", GetSessionAuthData() );
 
 
 			PopsHTTP.GET( routes[ Route.AUTH ], headers, successCallback, failCallback );
@@ -167,10 +164,8 @@ public class Pops : MonoBehaviour {
 			// can report true afterwards.
 			LoadSession();
 
-            string postData = GetSessionAuthData();
-
             Dictionary<string, string> headers = new Dictionary<string, string>();
-            headers.Add("Authorization", postData);
+            headers.Add("Authorization", GetSessionAuthData());
 
             PopsHTTP.GET(routes[Route.AUTH], headers, successCallback, failCallback);
             return;
@@ -194,10 +189,8 @@ public class Pops : MonoBehaviour {
 			return;
 		}
 		
-        string postData = GetSessionAuthData();
-
         Dictionary<string, string> headers = new Dictionary<string, string>();
-        headers.Add("Authorization", postData);
+        headers.Add("Authorization", GetSessionAuthData());
 
         PopsHTTP.GET(routes[Route.GET_INVENTORY], headers, successCallback, failCallback);
 	}
@@ -209,10 +202,8 @@ public class Pops : MonoBehaviour {
 			HandleNotLoggedIn( failCallback );
 			return;
 		}
-        string postData = GetSessionAuthData();
-
         Dictionary<string, string> headers = new Dictionary<string, string>();
-        headers.Add("Authorization", postData);
+        headers.Add("Authorization", GetSessionAuthData());
 
         PopsHTTP.GET(routes[Route.GET_OWNED_PRODUCTS], headers, successCallback, failCallback);
 	}

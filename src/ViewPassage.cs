@@ -261,8 +261,7 @@ public class ViewPassage : View
         skillHelper.skillUpText.text = (skillVariable.value > 0 ? "+" : string.Empty) + skillVariable.value + " " + variables.GetString("$skill_" + skillVariable.variable + "_name");
 
         string fileName = "skill_" + skillVariable.variable + "_icon";
-        ResourceController resourceController = ResourceController.instance;
-        Sprite sprite = resourceController.LoadSprite(fileName);
+        Sprite sprite = ResourceController.instance.LoadSprite(fileName);
         skillHelper.icon.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
 
         Button skillButton = skillContainer.GetComponent<Button>();
@@ -313,8 +312,7 @@ public class ViewPassage : View
         relationHelper.flavour.text = "“" + relationVariable.flavour + "”";
 
         string fileName = "relation_" + relationVariable.variable + "_icon";
-        ResourceController resourceController = ResourceController.instance;
-        Sprite sprite = resourceController.LoadSprite(fileName);
+        Sprite sprite = ResourceController.instance.LoadSprite(fileName);
         relationHelper.portrait.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
 
         Button relationButton = relationContainer.GetComponent<Button>();
@@ -391,8 +389,7 @@ public class ViewPassage : View
 
                     smudge.GetComponent<RemoveInkSmudge>().RemoveSmudge();
 
-                    Button button = imageRevealObject.GetComponent<Button>();
-                    button.onClick.RemoveAllListeners();
+                    smudgeButton.onClick.RemoveAllListeners();
                 });
 
                 // Hidden until tapped; the listener above holds these references.
