@@ -86,7 +86,7 @@ public class ViewPlane : View
 				}
 				// Health is scaled to a colour index and rounded: with maxHp 100 and 5 colours,
 				// health 60 gives 0.6*4=2.4, index 2. Health below 0 would give a negative index.
-				damageMap[key].color = dmgColors[System.Convert.ToInt32((float)health/(float)damageController.maxHp * (dmgColors.Count - 1))];
+				damageMap[key].color = dmgColors[System.Convert.ToInt32((float)health/damageController.maxHp * (dmgColors.Count - 1))];
 			}
 		}
 	}

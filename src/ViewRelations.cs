@@ -82,18 +82,18 @@ public class ViewRelations : View
 
 				if(unsightedAmount < relation)
 				{
-					helper.barFill.fillAmount = (float)unsightedAmount / (float)RelationController.instance.maxRelation;
+					helper.barFill.fillAmount = (float)unsightedAmount / RelationController.instance.maxRelation;
 
 					var sightedFill = helper.sightedFill;
-					sightedFill.fillAmount = (float)relation / (float)RelationController.instance.maxRelation;
+					sightedFill.fillAmount = (float)relation / RelationController.instance.maxRelation;
 					sightedFill.color = helper.sightedColorPositive;
 				}
 				else 
 				{
-					helper.barFill.fillAmount = (float)relation / (float)RelationController.instance.maxRelation;
+					helper.barFill.fillAmount = (float)relation / RelationController.instance.maxRelation;
 
 					var sightedFill = helper.sightedFill;
-					sightedFill.fillAmount = (float)unsightedAmount / (float)RelationController.instance.maxRelation;
+					sightedFill.fillAmount = (float)unsightedAmount / RelationController.instance.maxRelation;
 					sightedFill.color = helper.sightedColorNegative;
 				}
 

@@ -65,18 +65,18 @@ public class ViewSkills : View
                 // value, while a drop shows the old, larger value in the negative color.
                 if (unsightedSkill < skill)
 				{
-					helper.barFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
+					helper.barFill.fillAmount = (float)unsightedSkill / SkillController.instance.maxSkill;
 
 					var sightedFill = helper.sightedFill;
-					sightedFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
+					sightedFill.fillAmount = (float)skill / SkillController.instance.maxSkill;
 					sightedFill.color = helper.sightedColorPositive;
 				}
 				else 
 				{
-					helper.barFill.fillAmount = (float)skill / (float)SkillController.instance.maxSkill;
+					helper.barFill.fillAmount = (float)skill / SkillController.instance.maxSkill;
 
 					var sightedFill = helper.sightedFill;
-                    sightedFill.fillAmount = (float)unsightedSkill / (float)SkillController.instance.maxSkill;
+                    sightedFill.fillAmount = (float)unsightedSkill / SkillController.instance.maxSkill;
 					sightedFill.color = helper.sightedColorNegative;
 				}
 
