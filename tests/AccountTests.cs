@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11-15 and 21: register, log in (also offline), reset password, full version, news feed, offers; the inventory's products rule.
+// Register, log in (also offline), reset password, full version, news feed, offers; the inventory's products rule.
 public class AccountTests
 {
 	[Fact]

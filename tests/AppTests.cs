@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Jobs 16-20 (telemetry and focus, settings, sound, back/Escape/loading screen, links) and the faults mended in issue 8.
+// Telemetry and focus, settings, sound, back/Escape/loading screen and links; going back with a view twice in the history, the birth month sent and the register button on a second visit.
 public class AppTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 2, 3, 5, 6, 7: stories, saves, the chapter list and its gates, following links, continue and restart.
+// Stories, saves, the chapter list and its gates, following links, continue and restart.
 public class ChapterTests
 {
 	// A chapter: P -(Go)-> Q (optionally a checkpoint) with a victory and a game over link.

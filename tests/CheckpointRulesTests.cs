@@ -1,7 +1,7 @@
 using System.Collections;
 using Xunit;
 
-// Rules under the chapter jobs: GameController's checkpoints by chapter, and the store's transaction file.
+// Rules the chapters rest on: GameController's checkpoints by chapter, and the store's transaction file.
 public class CheckpointRulesTests
 {
 	static TestGame Three()

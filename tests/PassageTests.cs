@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 4, 8, 9, 10: a passage as the player sees it, and the skills, relations and plane screens.
+// A passage as the player sees it, and the skills, relations and plane screens.
 public class PassageTests
 {
 	static GameObject Page => ((ViewPassage)ViewController.instance.viewPassage).page1;

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 1: start as a new player, with auto-login success and failure; the menu with or without Continue.
+// Start as a new player, with auto-login success and failure; the menu with or without Continue.
 public class StartTests
 {
 	[Fact]
